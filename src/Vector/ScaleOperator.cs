@@ -1,0 +1,20 @@
+using System.Resources;
+    
+namespace SysaVo.WinForms.Internal.Vector
+{
+    internal class ScaleOperator : XamlObject, ConverterReference
+    {        
+        /// <summary>
+        /// Multiplies the value, which must be a boxed float, by the parameter parsed as a float in
+        /// the current culture.
+        /// </summary>
+        object ConverterReference.a(object value, object parameter)
+        {
+            float number, factor;
+            
+            number = (float)value;
+            factor = float.Parse(parameter.ToString());
+            return number * factor;
+        }
+    }
+}
