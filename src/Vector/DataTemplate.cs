@@ -228,7 +228,7 @@ namespace SysaVo.WinForms.Internal.Vector
 
                 // A zero width or height from the shape's size keeps that dimension of the paint
                 // area, so a shape with no set size fills the whole rectangle.
-                SizeF shSize = sh.m_size.a(rect);
+                SizeF shSize = sh.m_size.ResolveSize(rect);
 
                 RectangleF shRect = rect;
 

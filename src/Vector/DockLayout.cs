@@ -73,7 +73,7 @@ namespace SysaVo.WinForms.Internal.Vector
                 // Each child starts from the full current rectangle and is then narrowed to its
                 // own strip.
                 RectangleF remainder = rectangle;
-                SizeF childSize = child.m_size.a(rectangle);
+                SizeF childSize = child.m_size.ResolveSize(rectangle);
 
             // > resolve remainder and fixed size
 

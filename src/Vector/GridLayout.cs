@@ -129,12 +129,12 @@ namespace SysaVo.WinForms.Internal.Vector
 
 			foreach (SizedXamlObject track in tracks)
 			{
-				extent = track.Extent().Value;
-				unitType = track.Extent().UnitType;
+				extent = track.Extent.Value;
+				unitType = track.Extent.UnitType;
 				switch (unitType)
 				{
 					case UnitType.Star: starTotal += extent; break;
-					case UnitType.Pixel: used += extent; track.Offset( extent ); break;
+					case UnitType.Pixel: used += extent; track.Offset = extent; break;
 					case UnitType.Auto:
 						// An auto track takes the largest measured size of the children that start
 						// in it, but never less than MinExtent. With no such child it stays 0, and
@@ -149,11 +149,11 @@ namespace SysaVo.WinForms.Internal.Vector
 							if ((columns ? placement.Column : placement.Row) != index) continue;
 							size = child.Measure( graphics, available );
 							extent = System.Math.Max( extent, columns ? size.Width : size.Height );
-							extent = System.Math.Max( track.MinExtent(), extent );
+							extent = System.Math.Max( track.MinExtent, extent );
 						}
 
 						used += extent;
-						track.Offset( extent );
+						track.Offset = extent;
 						hasAuto = true;
 						break;
 				}
@@ -175,11 +175,11 @@ namespace SysaVo.WinForms.Internal.Vector
 
 			foreach (SizedXamlObject track in tracks)
 			{
-				if (track.Extent().UnitType == UnitType.Star)
-					track.Offset( remaining * (track.Extent().Value / starTotal) );
+				if (track.Extent.UnitType == UnitType.Star)
+					track.Offset = remaining * (track.Extent.Value / starTotal);
 
-				track.Spread( position );
-				position += track.Offset();
+				track.Spread = position;
+				position += track.Offset;
 			}
 		}
 
@@ -189,12 +189,12 @@ namespace SysaVo.WinForms.Internal.Vector
 			// Origin moves by the start track's Spread, the running sum of earlier track sizes
 			// from MeasureTracks. Start or start plus span past the track count throws
 			// ArgumentOutOfRangeException.
-			origin += tracks[start].Spread();
+			origin += tracks[start].Spread;
 
 			for (int i = 0; i < span; i++)
 			{
 				SizedXamlObject track = tracks[start + i];
-				result += track.Offset();
+				result += track.Offset;
 			}
 
 			return result;
@@ -253,7 +253,7 @@ namespace SysaVo.WinForms.Internal.Vector
 
 				bx = child.Bounds( ref bounds );
 				bb = bx;
-				location = child.m_location.a( bounds.Size );
+				location = child.m_location.ResolveInSize( bounds.Size );
 				bx.Offset( location );
 				bx = VectorUtils.ApplyMargin( bx, child.m_margins );
 				child.Draw( graphics, ref bb, ref bx, scale, paintInfo );
@@ -311,10 +311,10 @@ namespace SysaVo.WinForms.Internal.Vector
 
 				bx = child.Bounds( ref bounds );
 				bb = bx;
-				location = child.m_location.a( bounds.Size );
+				location = child.m_location.ResolveInSize( bounds.Size );
 				bx.Offset( location );
 				bx = VectorUtils.ApplyMargin( bx, child.m_margins );
-				p = child.GetPath( graphics, ref bb, ref bounds );
+				p = child.GetPath( graphics, ref bb, ref bx );
 			}
 
 			return p;

@@ -146,7 +146,7 @@ namespace SysaVo.WinForms.Internal.Vector
 
 				rc					= VectorUtils.ApplyMargin(rc, m_child.Margin);
 
-				SizeF size			= m_child.m_size.a(rc);
+				SizeF size			= m_child.m_size.ResolveSize(rc);
 
 				if(size.Width != rc.Width)
 				{

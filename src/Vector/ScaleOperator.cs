@@ -8,7 +8,7 @@ namespace SysaVo.WinForms.Internal.Vector
         /// Multiplies the value, which must be a boxed float, by the parameter parsed as a float in
         /// the current culture.
         /// </summary>
-        object ConverterReference.a(object value, object parameter)
+        object ConverterReference.Convert(object value, object parameter)
         {
             float number, factor;
             

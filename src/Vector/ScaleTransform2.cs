@@ -118,8 +118,7 @@ namespace SysaVo.WinForms.Internal.Vector
                 num2 = bbox.Top + center.Y * bbox.Height;
 
                 num += translation.X * bbox.Width;
-                // The Y offset is scaled by the bounds width, not the height.
-                num2 += translation.Y * bbox.Width;
+                num2 += translation.Y * bbox.Height;
                 // Moving the pivot to the origin before scaling and back afterwards keeps the
                 // pivot fixed; all three steps append, so their order matters.
                 matrix.Translate(-num, -num2, MatrixOrder.Append);

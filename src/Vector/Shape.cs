@@ -502,7 +502,7 @@ namespace SysaVo.WinForms.Internal.Vector
 				{
 					pen = (Pen)m_drawPen.CreateObject(gx, this, alpha, ref target, m_strokeThickness, m_strokeAttr, ref penBrushCreated, ref disposePen);
 				}
-				else if ((m_strokeAttr != null && VectorUtils.ShouldApplyStrokeAttributes(m_strokeAttr, m_pen)) ||
+				else if ((m_strokeAttr != null && m_pen != null && VectorUtils.ShouldApplyStrokeAttributes(m_strokeAttr, m_pen)) ||
 					(m_pen != null && m_strokeThickness != m_pen.Width && m_strokeThickness > 0))
 				{
 					m_pen = new Pen(m_pen.Brush, m_strokeThickness);

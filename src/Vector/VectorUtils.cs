@@ -225,12 +225,12 @@ namespace SysaVo.WinForms.Internal.Vector
                         // by a line.
                         if (!bFirst)
                             gp.StartFigure();
-                        pt2 = ReadPoint(text, ref i, c, pt2);
+                        pt2 = ReadPointF(text, ref i, c, pt2);
                         bFirst = false;
                         break;
                     case 'L':
                     case 'l':
-                        ctrlPt = ReadPoint(text, ref i, c, pt2);
+                        ctrlPt = ReadPointF(text, ref i, c, pt2);
                         gp.AddLine(pt2, ctrlPt);
                         pt2 = ctrlPt;
                         break;
@@ -254,9 +254,9 @@ namespace SysaVo.WinForms.Internal.Vector
                         break;
                     case 'C':
                     case 'c':
-                        pt1 = ReadPoint(text, ref i, c, pt2);
-                        pt3 = ReadPoint(text, ref i, c, pt2);
-                        ctrlPt = ReadPoint(text, ref i, c, pt2);
+                        pt1 = ReadPointF(text, ref i, c, pt2);
+                        pt3 = ReadPointF(text, ref i, c, pt2);
+                        ctrlPt = ReadPointF(text, ref i, c, pt2);
                         gp.AddBezier(pt2, pt1, pt3, ctrlPt);
                         pt2 = ctrlPt;
                         break;
@@ -268,15 +268,15 @@ namespace SysaVo.WinForms.Internal.Vector
                         // there.
                         float i1 = pt3.X - pt2.X, j1 = pt3.Y - pt2.Y;
                         pt1 = new PointF(pt2.X - i1, pt2.Y - j1);
-                        pt3 = ReadPoint(text, ref i, c, pt2);
-                        ctrlPt = ReadPoint(text, ref i, c, pt2);
+                        pt3 = ReadPointF(text, ref i, c, pt2);
+                        ctrlPt = ReadPointF(text, ref i, c, pt2);
                         gp.AddBezier(pt2, pt1, pt3, ctrlPt);
                         pt2 = ctrlPt;
                         break;
                     case 'B':
                     case 'b':
-                        pt1 = ReadPoint(text, ref i, c, pt2);
-                        pt3 = ReadPoint(text, ref i, c, pt2);
+                        pt1 = ReadPointF(text, ref i, c, pt2);
+                        pt3 = ReadPointF(text, ref i, c, pt2);
                         float startAngle = ReadNumber(text, ref i);
                         float sweepAngle = ReadNumber(text, ref i);
                         // The second point is used as the arc rectangle's width and height, not as
@@ -287,10 +287,10 @@ namespace SysaVo.WinForms.Internal.Vector
                         float radius = pt3.X / 2f;
                         float centerX = pt1.X + radius;
                         float centerY = pt1.Y + radius;
-                        // The end angle is start plus sweep. It is passed through ak.b before the
-                        // trigonometric calls.
+                        // The end angle is start plus sweep, turned from degrees into radians for
+                        // the trigonometric calls.
                         startAngle += sweepAngle;
-                        startAngle = (float)ak.b(startAngle);
+                        startAngle = (float)(startAngle * Math.PI / 180);
                         pt2.X = centerX + (float)(radius * Math.Cos(startAngle));
                         pt2.Y = centerY + (float)(radius * Math.Sin(startAngle));
                         break;
@@ -323,7 +323,7 @@ namespace SysaVo.WinForms.Internal.Vector
             {
                 // 'A' is an uppercase marker, so every point is read as absolute. pt2 only carries
                 // the previous value.
-                pt2 = ReadPoint(text, ref i, 'A', pt2);
+                pt2 = ReadPointF(text, ref i, 'A', pt2);
                 points.Add(pt2);
             }
             return points.ToArray();

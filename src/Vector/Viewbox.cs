@@ -105,7 +105,7 @@ namespace SysaVo.WinForms.Internal.Vector
         }
         bool IXamlObject.AddChild(object child)
 		{
-			return base.AddChild(child);
+			return AddChild(child);
 		}
 
         internal override void DrawFillAndStroke(IGraphicsEx g, Brush brush, Pen pen)
@@ -144,7 +144,7 @@ namespace SysaVo.WinForms.Internal.Vector
         }
         bool IXamlObject.ParseValue(string name, string val)
 		{
-			return base.ParseValue(name, val);
+			return ParseValue(name, val);
 		}
 
         public RectangleGeometry()
@@ -383,16 +383,16 @@ namespace SysaVo.WinForms.Internal.Vector
                     // A string value is parsed as a full unit; any other value replaces only the
                     // number and keeps the existing unit.
                     if(val is string)
-                        ((Shape)shape).m_location.mf = Unit.Parse((string)val);
+                        ((Shape)shape).m_location.Y = Unit.Parse((string)val);
                     else
-                        ((Shape)shape).m_location.mf.Value = Convert.ToSingle(val);
+                        ((Shape)shape).m_location.Y.Value = Convert.ToSingle(val);
                     break;
 
                 case "Left":
                     if(val is string)
-                        ((Shape)shape).m_location.b = Unit.Parse((string)val);
+                        ((Shape)shape).m_location.X = Unit.Parse((string)val);
                     else
-                        ((Shape)shape).m_location.b.Value = Convert.ToSingle(val);
+                        ((Shape)shape).m_location.X.Value = Convert.ToSingle(val);
                     break;
 
                 default:
@@ -421,7 +421,7 @@ namespace SysaVo.WinForms.Internal.Vector
 
                 // The child is shifted first by its canvas location, resolved against the
                 // container size, then by its margin.
-                newbounds.Offset(shape.m_location.a(rect.Size));
+                newbounds.Offset(shape.m_location.ResolveInSize(rect.Size));
 				newbounds.Offset(shape.Margin.Location);
                 shape.Draw(g, ref newouter, ref newbounds, alpha, pi);
             }
