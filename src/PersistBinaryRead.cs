@@ -6,6 +6,7 @@ namespace SysaVo.WinForms.Internal
     using System.Collections;
     using System.Collections.Generic;
     using System.Diagnostics;
+    using System.Globalization;
     using System.Reflection;
 
     #region class PersistBinaryRead
@@ -206,6 +207,34 @@ namespace SysaVo.WinForms.Internal
 
             value = new DateTime(ticks, kind);
 
+            return true;
+        }
+
+        /// <summary>Reads a <see cref="CultureInfo"/> object: its name, then the number-format overrides.</summary>
+        public bool Read(string propertyName, ref CultureInfo value)
+        {
+            string name = null;
+            this.Read(propertyName, ref name);
+
+            if (name == null)
+            {
+                value = null;
+                return true;
+            }
+
+            CultureInfo culture = new CultureInfo(name);
+            string text = null;
+            int pattern = 0;
+            this.Read(propertyName, ref text);
+            culture.NumberFormat.NumberGroupSeparator = text;
+            this.Read(propertyName, ref pattern);
+            culture.NumberFormat.NumberNegativePattern = pattern;
+            this.Read(propertyName, ref text);
+            culture.NumberFormat.CurrencySymbol = text;
+            this.Read(propertyName, ref pattern);
+            culture.NumberFormat.CurrencyNegativePattern = pattern;
+
+            value = culture;
             return true;
         }
 

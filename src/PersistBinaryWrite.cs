@@ -451,6 +451,9 @@ namespace SysaVo.WinForms.Internal {
                     this.writer.Write((Byte)1);
                 } else if (objType.IsArray) {
                     this.writer.Write((Byte)3);
+                    if (typeUnknown) {
+                        this.AddType(objType);
+                    }
                 } else {
                     this.writer.Write((Byte)2);
                     if (typeUnknown) {

@@ -158,11 +158,10 @@ namespace SysaVo.WinForms.Internal
       {
         size = LoadStateHeader(savedPropertyManagers, out currentLevel, out currentIndex);
         savedPropertyManagers.BaseStream.Seek(size, SeekOrigin.Current);
-        // Stopping at end of stream means no record follows for this level and index, so nothing
-        // is restored.
-        if (savedPropertyManagers.BaseStream.Position == savedPropertyManagers.BaseStream.Length)
-          return false;
-      } while (currentLevel > level || (currentLevel == level && currentIndex < index));
+        // Stopping at end of stream means no record follows, so the last record read is the only
+        // one left to match.
+      } while ((currentLevel > level || (currentLevel == level && currentIndex < index))
+        && savedPropertyManagers.BaseStream.Position != savedPropertyManagers.BaseStream.Length);
 
       // Rewinds over the whole record just read, the 8-byte header (two UInt16 plus one Int32) and
       // its data, so the caller can read the matching record from its header. The stream is left
@@ -296,6 +295,12 @@ namespace SysaVo.WinForms.Internal
       public CollectionContainer(IEnumerable<TV> collection)
       {
         Collection = collection;
+      }
+
+      public ContainerCollection PropertyManagers
+      {
+        // The items are containers themselves; the collection holds no property manager of its own.
+        get { return null; }
       }
 
       public void ResolveNestedProperties(BinaryWriter savedPropertyManagers, Int32 level, Int32 index, Boolean reverseOperations, out Boolean isAnyPropertySet, out Boolean isAnyPropertyDirty)

@@ -489,7 +489,7 @@ namespace SysaVo.WinForms.Internal
                     // types, and ICollection comes late because arrays also implement it. Anything
                     // unmatched goes to WriteObject.
                     if (type.IsEnum)
-                        writer.WriteEnum(propertyName, (ulong)value, type);
+                        writer.WriteEnum(propertyName, Convert.ToUInt64(value), type);
 
                     else if (type.IsArray)
                         writer.WriteArray(propertyName, (Array)value, type, type != null ? type.GetElementType() : null);

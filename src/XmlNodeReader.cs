@@ -119,7 +119,7 @@ namespace SysaVo.WinForms.Internal
 		}
 
 		[SpecialName]
-		protected override IEnumerable EnumerateChildren()
+		private IEnumerable EnumerateChildren()
 		{
 			// Lists the current node's direct children in document order, including text nodes.
 			return new XmlNodeReader.ChildNodeEnumerator(this.currentNode);
