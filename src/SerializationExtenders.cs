@@ -801,8 +801,9 @@ namespace SysaVo.WinForms.Internal
             }
 
             // Type.GetTypeCode returns TypeCode.Empty for a null type, which routes a null value
-            // to the no-op case.
-            Write(writer, propertyName, value, type, System.Type.GetTypeCode(type));
+            // to the no-op case. An enum's code would be its underlying integer's, so enums take the
+            // Object code that leads to WriteEnum.
+            Write(writer, propertyName, value, type, type != null && type.IsEnum ? System.TypeCode.Object : System.Type.GetTypeCode(type));
         }
 
         /// <summary>
@@ -819,7 +820,7 @@ namespace SysaVo.WinForms.Internal
                 reader.Read(propertyName + "_Type", ref type);
             }
 
-            object rval = Read(reader, propertyName, value, type, System.Type.GetTypeCode(type), out wasRead);
+            object rval = Read(reader, propertyName, value, type, type != null && type.IsEnum ? System.TypeCode.Object : System.Type.GetTypeCode(type), out wasRead);
             return rval;
         }
         #endregion
