@@ -196,6 +196,22 @@ namespace SysaVo.WinForms.Tests
 			Assert.Equal(ms.Length, ms.Position);
 		}
 
+		// A type of another assembly than the main object's is resolved by name and created by
+		// the CreateSerializedObject handler when it gives one.
+		[Fact]
+		public void BinaryReaderAsksHandlerForTypesOfOtherAssemblies()
+		{
+			var ms = Written(new PersistInit(), w => w.WriteObject("Root", new Node { N = 6 }, null));
+			var r = Reader(ms, new PersistInit());
+			var made = new Node();
+			Type asked = null;
+			r.CreateSerializedObject += (s, e) => { asked = e.Type; e.Object = made; };
+			bool b;
+			Assert.Same(made, r.ReadObject("Root", null, null, out b));
+			Assert.Equal(typeof(Node), asked);
+			Assert.Equal(6, made.N);
+		}
+
 		// Job 2
 		[Fact]
 		public void XmlReadersReadValuesAndNestedObjects()
