@@ -290,6 +290,8 @@ namespace SysaVo.WinForms.Tests
 			finally
 			{
 				Registry.LocalMachine.DeleteSubKeyTree(@"Software\SysaVo, Inc.\FoundTest");
+				using (var maker = Registry.LocalMachine.OpenSubKey(@"Software\SysaVo, Inc."))
+					if (maker.SubKeyCount == 0) Registry.LocalMachine.DeleteSubKey(@"Software\SysaVo, Inc.", false);
 			}
 
 			var absent = AbsentProduct.Instance;
