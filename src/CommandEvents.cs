@@ -17,6 +17,7 @@ namespace SysaVo.WinForms.Internal
 	[Flags]
 	public enum CommandMenuFlags
 	{
+		None = 0,
 		ExternalHandler = 1,
 		TopMenu = 2
 	}

@@ -1241,7 +1241,7 @@ namespace SysaVo.WinForms.Internal
             Graphics graph = e.Graphics;
 
             LinearGradientBrush sideBrush = new LinearGradientBrush(new Point(0, 0),
-                new Point(ContextMenu.SideGradientSize, 0), MenuColors.MenuGradientStart, MenuColors.MenuGradientEnd);
+                new Point(SideGradientSize, 0), MenuColors.MenuGradientStart, MenuColors.MenuGradientEnd);
 
             Brush backNotSel = new SolidBrush(MenuColors.MenuBackNotSelected);
             graph.Clear(MenuColors.MenuBackSelected);
@@ -1252,11 +1252,11 @@ namespace SysaVo.WinForms.Internal
             {
                 graph.FillRectangle(sideBrush, rect);
 
-                rect.X = ContextMenu.SideGradientSize;
+                rect.X = SideGradientSize;
 
                 graph.FillRectangle(backNotSel, rect);
             }
-            else if (rect.X < ContextMenu.SideGradientSize)
+            else if (rect.X < SideGradientSize)
             {
                 graph.FillRectangle(sideBrush, rect);
             }
