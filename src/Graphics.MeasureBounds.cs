@@ -205,7 +205,8 @@ namespace SysaVo.WinForms.Internal
 		{
 			// Ignore brush
 			SizeF size = Graphics.MeasureString(s, font, r.Size, format);
-			DrawString(r.X, r.Y, size, format.Alignment, format.LineAlignment);
+			// Near, Center and Far (0, 1, 2) anchor the text at the box's start, centre and end.
+			DrawString(r.X + r.Width * (int)format.Alignment / 2, r.Y + r.Height * (int)format.LineAlignment / 2, size, format.Alignment, format.LineAlignment);
 		}
 
 		public void DrawString(string s, Font font, Brush brush, float x, float y, StringFormat format)

@@ -164,11 +164,11 @@ namespace SysaVo.WinForms.Internal.Vector
             GradientState state = this.CreateGradientState(graphics, shape, ref bounds);
             ColorBlend colorBlend = this.BaseColorBlend;
             // Overall opacity is applied only when a gradient state exists and opacity is not 1.
-            // The scaled blend is recomputed only when opacity differs from the last value used,
-            // so repeated calls with the same opacity reuse it.
+            // The scaled blend is recomputed when it was cleared or opacity differs from the last
+            // value used, so repeated calls with the same opacity reuse it.
             if (state != null && opacity != 1f)
             {
-                if (this.Opacity != opacity)
+                if (this.Opacity != opacity || this.ScaledColorBlend == null)
                 {
                     this.Opacity = opacity;
                     this.ScaledColorBlend = this.ApplyOpacity(this.BaseColorBlend, opacity);

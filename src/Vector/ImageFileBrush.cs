@@ -18,8 +18,7 @@ namespace SysaVo.WinForms.Internal.Vector
             if (brush == null)
             {
                 // The file is read lazily on the first draw, so a missing or unreadable file
-                // throws here rather than during parsing; changing Source afterwards has no effect
-                // until Dispose clears the brush.
+                // throws here rather than during parsing.
                 brush = new TextureBrush(Image.FromFile(source));
             }
             
@@ -62,6 +61,7 @@ namespace SysaVo.WinForms.Internal.Vector
                     // Non-string values such as a path object are accepted through their ToString
                     // form.
                     source = value.ToString();
+                    Dispose();
                     return true;
             }
             return base.SetValue(parameter, value);

@@ -6,14 +6,14 @@ namespace SysaVo.WinForms.Internal.Vector
     {        
         /// <summary>
         /// Multiplies the value, which must be a boxed float, by the parameter parsed as a float in
-        /// the current culture.
+        /// the invariant culture.
         /// </summary>
         object ConverterReference.Convert(object value, object parameter)
         {
             float number, factor;
             
             number = (float)value;
-            factor = float.Parse(parameter.ToString());
+            factor = VectorUtils.ParseFloat(parameter.ToString());
             return number * factor;
         }
     }

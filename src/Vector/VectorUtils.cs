@@ -132,13 +132,12 @@ namespace SysaVo.WinForms.Internal.Vector
         {
             var x = ReadNumber(path, ref i);
             char c;
-            var j = i;
             // This skips separators between x and y until a digit, a '.', or a leading '-' is
             // found.
             while (i < path.Length)
             {
                 c = path[i];
-                if ((c >= '0' && c <= '9') || c == '.' || (c == '-' && i == j))
+                if ((c >= '0' && c <= '9') || c == '.' || c == '-')
                     break;
                 i += 1;
             }
@@ -282,17 +281,8 @@ namespace SysaVo.WinForms.Internal.Vector
                         // The second point is used as the arc rectangle's width and height, not as
                         // a corner.
                         gp.AddArc(new RectangleF(pt1.X, pt1.Y, pt3.X, pt3.Y), startAngle, sweepAngle);
-                        // The radius comes from the width alone, so the end point computed below
-                        // only lies on the arc when width equals height.
-                        float radius = pt3.X / 2f;
-                        float centerX = pt1.X + radius;
-                        float centerY = pt1.Y + radius;
-                        // The end angle is start plus sweep, turned from degrees into radians for
-                        // the trigonometric calls.
-                        startAngle += sweepAngle;
-                        startAngle = (float)(startAngle * Math.PI / 180);
-                        pt2.X = centerX + (float)(radius * Math.Cos(startAngle));
-                        pt2.Y = centerY + (float)(radius * Math.Sin(startAngle));
+                        // The next segment starts where the arc ends.
+                        pt2 = gp.GetLastPoint();
                         break;
                     case 'Z':
                     case 'z':

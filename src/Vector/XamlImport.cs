@@ -235,7 +235,7 @@ namespace SysaVo.WinForms.Internal.Vector
 				string resourceName = val2.Substring(16, val2.Length - 17);
 				// Converters are looked up at parse time, so the resource must be declared before
 				// the binding that uses it.
-				object resource = container.Resources[resourceName];
+				object resource = container.Resources?[resourceName];
 				if (resource == null)
 				{
 					throw new FormatException("Failed to find resource " + resourceName);
@@ -263,7 +263,7 @@ namespace SysaVo.WinForms.Internal.Vector
 			int j = val.IndexOf(' ')+1;
 			int i = val.IndexOf('}',j);
 			string resourceName = val.Substring(j,i-j);
-			object value = container.Resources[resourceName];
+			object value = container.Resources?[resourceName];
 			if (value == null)
 			{
 				throw new FormatException("Failed to find resource "+resourceName);
@@ -426,8 +426,7 @@ namespace SysaVo.WinForms.Internal.Vector
 
 		public override bool AddChild(object child)
 		{
-			// Parsed with the current culture's number format.
-			value = double.Parse(child.ToString());
+			value = VectorUtils.ParseDouble(child.ToString());
 			return true;
 		}
 

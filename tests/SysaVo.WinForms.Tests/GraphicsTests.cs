@@ -130,6 +130,18 @@ namespace SysaVo.WinForms.Tests
 		}
 
 		[Fact]
+		public void MeasureBoundsAlignsTextInLayoutBox()
+		{
+			using (MeasureBoundsGraphics mg = new MeasureBoundsGraphics())
+			{
+				StringFormat format = new StringFormat { Alignment = StringAlignment.Far, LineAlignment = StringAlignment.Center };
+				mg.DrawString("Hello", new Font(FontFamily.GenericSansSerif, 12), Brushes.Black, new RectangleF(100, 40, 150, 60), format);
+				Assert.Equal(250, mg.Bounds.Right);
+				Assert.InRange(mg.Bounds.Top + mg.Bounds.Bottom, 139, 141);
+			}
+		}
+
+		[Fact]
 		public void MeasureBoundsRecordsUnionAndText()
 		{
 			using (MeasureBoundsGraphics mg = new MeasureBoundsGraphics())
