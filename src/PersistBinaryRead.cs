@@ -308,11 +308,13 @@ namespace SysaVo.WinForms.Internal
             if (hasValue)
             {
                 bool exists;
-                value = (Array)this.ReadObject(propertyName, arrayType, array, out exists);
+                long key;
+                value = (Array)this.ReadObject(out exists, out key);
 
                 if (!exists)
                 {
-                    value = this.ReadArray(arrayType, itemType);
+                    value = this.ReadArray(arrayType ?? this.ReadType(), itemType);
+                    this.objects.Add(key, value);
                 }
             }
 
@@ -667,7 +669,7 @@ namespace SysaVo.WinForms.Internal
             {
                 code = Type.GetTypeCode(itemType);
 
-                switch (code)
+                switch (itemType.IsEnum ? TypeCode.Object : code)
                 {
                     case TypeCode.DBNull:
                         return array;

@@ -254,6 +254,10 @@ namespace SysaVo.WinForms.Internal {
         /// only once. After that, a type costs just its 8-byte id.
         /// </summary>
         private Boolean AddType(Type type) {
+            if (type == null) {
+                this.writer.Write(0L);
+                return false;
+            }
             Boolean isNew;
             var id = this.idGenerator.GetId(type, out isNew);
             this.writer.Write(id);
@@ -436,7 +440,7 @@ namespace SysaVo.WinForms.Internal {
                     typeCode = TypeCode.Empty;
                 } else {
                     objType = obj.GetType();
-                    typeCode = Type.GetTypeCode(objType);
+                    typeCode = objType.IsEnum ? TypeCode.Object : Type.GetTypeCode(objType);
                 }
                 this.writer.Write((Byte)typeCode);
             }

@@ -489,7 +489,7 @@ namespace SysaVo.WinForms.Internal
                     // types, and ICollection comes late because arrays also implement it. Anything
                     // unmatched goes to WriteObject.
                     if (type.IsEnum)
-                        writer.WriteEnum(propertyName, Convert.ToUInt64(value), type);
+                        writer.WriteEnum(propertyName, System.Type.GetTypeCode(type) == System.TypeCode.UInt64 ? Convert.ToUInt64(value) : unchecked((ulong)Convert.ToInt64(value)), type);
 
                     else if (type.IsArray)
                         writer.WriteArray(propertyName, (Array)value, type, type != null ? type.GetElementType() : null);
@@ -723,13 +723,13 @@ namespace SysaVo.WinForms.Internal
                     }
                 case System.TypeCode.SByte:
                     {
-                        // Read as a byte, matching the byte form the writer uses for sbyte, so the
-                        // boxed result is a byte.
+                        // Read as a byte, matching the byte form the writer uses for sbyte, and
+                        // cast back, so the boxed result is an sbyte.
                         byte val = 0;
                         wasRead = reader.Read(propertyName, ref val);
 
                         if (wasRead)
-                            value = val;
+                            value = (sbyte)val;
                         break;
                     }
                 case System.TypeCode.Single:
@@ -785,7 +785,7 @@ namespace SysaVo.WinForms.Internal
         /// <summary>
         /// With no declared type, the runtime type of value is stored under propertyName + "_Type"
         /// so ReadGeneric can recover it. A null value with no type gives TypeCode.Empty, and
-        /// nothing is written at all.
+        /// only a null "_Type" is written.
         /// </summary>
         public static void WriteGeneric(this IPersistWriter writer, string propertyName, object value, System.Type type)
         {
@@ -796,8 +796,9 @@ namespace SysaVo.WinForms.Internal
                 if (b)
                 {
                     type = value.GetType();
-                    writer.Write(propertyName + "_Type", type);
                 }
+
+                writer.Write(propertyName + "_Type", type);
             }
 
             // Type.GetTypeCode returns TypeCode.Empty for a null type, which routes a null value

@@ -482,5 +482,55 @@ namespace SysaVo.WinForms.Tests
 			Assert.True(loaded.ShouldSerialize(r, 0));
 			Assert.Equal(ms.Length, ms.Position);
 		}
+
+		// Issue 12
+		public enum Sign { Minus = -1, Plus = 1 }
+
+		// An array referenced twice is read once: the second reference gets the same filled array.
+		[Fact]
+		public void BinarySharedArrayReadsBackFilled()
+		{
+			var arr = new[] { 1, 2, 3 };
+			var a = new Node { A = arr, Next = new Node { A = arr } };
+			var ms = Written(a, w => w.WriteObject("Root", a, null));
+			bool b;
+			var a2 = (Node)Reader(ms, new Node()).ReadObject("Root", null, null, out b);
+			Assert.Equal(arr, a2.A);
+			Assert.Same(a2.A, a2.Next.A);
+		}
+
+		// An enum, or an enum array, in an untyped container comes back with its type, not as integers.
+		[Fact]
+		public void BinaryUntypedEnumKeepsItsType()
+		{
+			var ms = Written(new Node(), w => w.WriteArray("Mix", new object[] { Shade.Dark, new[] { Shade.Dark } }, typeof(object[]), null));
+			bool b;
+			var mix = (object[])Reader(ms, new Node()).ReadArray("Mix", null, typeof(object[]), null, out b);
+			Assert.Equal(Shade.Dark, mix[0]);
+			Assert.Equal(Shade.Dark, Assert.IsType<Shade[]>(mix[1])[0]);
+			Assert.Equal(ms.Length, ms.Position);
+		}
+
+		// A negative enum, an untyped null value and an sbyte round-trip through the generic helpers.
+		[Fact]
+		public void GenericNegativeEnumNullAndSByteRoundTrip()
+		{
+			var ms = Written(new Node(), w =>
+			{
+				w.WriteDictionary("Table", new Hashtable { { Sign.Minus, null } }, null, null);
+				w.WriteGeneric("Small", (sbyte)-1, null);
+				w.Write("After", 42);
+			});
+			var r = Reader(ms, new Node());
+			bool b;
+			var table = r.ReadDictionary("Table", new Hashtable(), null, null, out b);
+			object small = r.ReadGeneric("Small", null, null, out b);
+			int after = 0;
+			r.Read("After", ref after);
+			Assert.True(table.Contains(Sign.Minus));
+			Assert.Null(table[Sign.Minus]);
+			Assert.Equal((sbyte)-1, small);
+			Assert.Equal(42, after);
+		}
 	}
 }
