@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Runtime.Serialization;
 
 namespace SysaVo.WinForms.Internal
 {
@@ -13,7 +14,7 @@ namespace SysaVo.WinForms.Internal
 	public sealed class PersistInit : SerializerBase, IPersistReader
 	{
 		#region Private Fields
-		private Dictionary<long, object> references;
+		private ObjectIDGenerator references;
 		#endregion
 
 		#region Constructor
@@ -35,7 +36,7 @@ namespace SysaVo.WinForms.Internal
 			this.Style = flags;
 			// A new map is made per instance, so visited objects are tracked for one walk only.
 			// Reusing an instance across walks would skip every object already seen.
-			this.references = new Dictionary<long, object>();
+			this.references = new ObjectIDGenerator();
 		}
 		#endregion
 
@@ -283,7 +284,7 @@ namespace SysaVo.WinForms.Internal
 		/// </returns>
 		public object ReadObject( string propertyName, object reference, Type type, out bool wasRead )
 		{
-			object result;
+			bool firstTime;
 
 			wasRead = false;
 
@@ -292,17 +293,12 @@ namespace SysaVo.WinForms.Internal
 			if ( reference == null )
 				return null;
 
-			// Objects are keyed by GetHashCode, not by identity, so two distinct objects whose
-			// hashes collide share one entry. The second one is then treated as already visited
-			// and is never loaded. A repeat visit returns the stored object without calling Load
-			// again, which keeps cycles and shared children from being walked twice.
-			if ( this.references.TryGetValue( reference.GetHashCode(), out result ) )
-				return result;
-
-			// The entry must be added before Load runs. If a child's Load reaches this same object
-			// again, the lookup above already finds it, and the walk stops instead of recursing
-			// without end.
-			this.references.Add( reference.GetHashCode(), reference );
+			// Objects are told apart by identity. The id is taken before Load runs, so a repeat
+			// visit (a shared child, or a child's Load reaching this same object again) returns
+			// the object without calling Load, and the walk stops instead of recursing without end.
+			this.references.GetId( reference, out firstTime );
+			if ( !firstTime )
+				return reference;
 
 			IPersistable obj = reference as IPersistable;
 

@@ -80,9 +80,10 @@ namespace SysaVo.WinForms.Internal
             System.Exception e,
             string titleFormat, params object[] args)
         {
-            // The exception text is added to the format string, so braces in e.ToString() are read
-            // as format items and can make String.Format throw.
-            TraceEvent(eventType, id, titleFormat + "\n" + e.ToString(), args);
+            // The title is formatted first and the exception text is passed as an argument, so
+            // braces in e.ToString() are written as they are.
+            TraceEvent(eventType, id, "{0}\n{1}",
+                string.Format(System.Globalization.CultureInfo.InvariantCulture, titleFormat, args), e.ToString());
         }
 
         /// <summary>

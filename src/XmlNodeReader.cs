@@ -35,12 +35,11 @@ namespace SysaVo.WinForms.Internal
 
 		public override bool Start(object data, string attName)
 		{
-			if (base.Start(data, attName))
+			if (base.Start(data, attName) && this.document != null)
 			{
 				this.currentNode = this.document.DocumentElement;
+				return true;
 			}
-			// Always returns false, even when the base accepts the start and the position resets
-			// to the root.
 			return false;
 		}
 

@@ -127,6 +127,33 @@ namespace SysaVo.WinForms.Tests
 		}
 
 		[Fact]
+		public void LoadedUrlWithMacroIsExpanded()
+		{
+			Host host = new Host();
+			HotSpot spot = new HotSpot();
+			string xml = "<Link><Url>~/p?{Id}</Url><Target>_blank</Target><Reload>true</Reload></Link>";
+			Link link = new Link(spot, host);
+			using (PersistXmlRead reader = new PersistXmlRead(new MemoryStream(Encoding.UTF8.GetBytes(xml)), null))
+			{
+				Assert.True(reader.Start(link, null));
+				((IPersistable)link).Load(reader);
+			}
+			Assert.Equal("http://site/p?7", ((ILink)link).FinalUrl);
+
+			Link loaded = Load(Save(link, SerializationType.SerializeSetProperties), SerializationType.SerializeSetProperties);
+			loaded.Init(spot, host);
+			Assert.Equal("http://site/p?7", ((ILink)loaded).FinalUrl);
+		}
+
+		[Fact]
+		public void EmptyUrlLeavesTheLinkEmpty()
+		{
+			Link link = new Link();
+			link.Url = "";
+			Assert.True(((ILink)link).IsEmpty);
+		}
+
+		[Fact]
 		public void SaveContainerKeepsTheFlagsAndTheContainerMembersReachThem()
 		{
 			Link link = new Link();

@@ -86,6 +86,15 @@ namespace SysaVo.WinForms.Tests
 		public void Load(IPersistReader r) { Pm.Load(r); }
 	}
 
+	/// <summary>Every instance has the same hash code; Load resets N and walks Next.</summary>
+	public sealed class Twin : IPersistable
+	{
+		public int N = 1; public Twin Next;
+		public override int GetHashCode() { return 1; }
+		public void Save(IPersistWriter w) { }
+		public void Load(IPersistReader r) { bool b; N = 0; r.ReadObject("Next", Next, null, out b); }
+	}
+
 	public class PersistenceTests
 	{
 		static MemoryStream Written(object main, Action<PersistBinaryWrite> save)
@@ -460,6 +469,29 @@ namespace SysaVo.WinForms.Tests
 			new PropertyManager.CollectionContainer<Box>(fresh).RestorePropertyManagers(new BinaryReader(state), 0, 0, false);
 			Assert.False(fresh[0].Pm.IsAnySet);
 			Assert.True(fresh[1].Pm.IsSet(1) && fresh[1].Pm.IsDirty(1));
+		}
+
+		// PersistInit tells objects apart by identity, not by their hash codes.
+		[Fact]
+		public void PersistInitResetsDistinctObjectsWithEqualHashCodes()
+		{
+			var second = new Twin();
+			bool read;
+			new PersistInit().ReadObject("Root", new Twin { Next = second }, null, out read);
+			Assert.Equal(0, second.N);
+		}
+
+		// The node reader's Start tells whether there is a document; on malformed XML it is false
+		// and reads leave the caller's values.
+		[Fact]
+		public void XmlNodeReaderStartTellsWhetherThereIsData()
+		{
+			Assert.True(new XmlNodeReader(Text("<Settings><Ratio>1</Ratio></Settings>"), CultureInfo.InvariantCulture).Start(null, null));
+			var n = new XmlNodeReader(Text("<Settings><Ratio>1</Settings>"), CultureInfo.InvariantCulture);
+			Assert.False(n.Start(null, null));
+			double ratio = 2;
+			Assert.False(n.Read("Ratio", ref ratio));
+			Assert.Equal(2, ratio);
 		}
 
 		// The version byte and mask go first in a compact stream; the reader takes the mask as the

@@ -49,6 +49,26 @@ namespace SysaVo.WinForms.Tests
 			Assert.DoesNotContain("filtered", text.ToString());
 		}
 
+		// The exception text is written as given, braces and all, after the formatted title.
+		[Fact]
+		public void TraceEventWritesExceptionTextWithBraces()
+		{
+			var text = new StringWriter();
+			var listener = new TextWriterTraceListener(text);
+			TraceManager.Source.Listeners.Add(listener);
+			try
+			{
+				TraceManager.TraceEvent(TraceEventType.Error, 1, new InvalidOperationException("expected {name}"), "{0} failed", "Load");
+				listener.Flush();
+			}
+			finally
+			{
+				TraceManager.Source.Listeners.Remove(listener);
+			}
+			Assert.Contains("Load failed\n", text.ToString());
+			Assert.Contains("expected {name}", text.ToString());
+		}
+
 		// Job 10
 		[Fact]
 		public void ConvertersShowCollectionsAndDescribeConstruction()

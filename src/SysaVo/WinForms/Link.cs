@@ -72,14 +72,13 @@ namespace SysaVo.WinForms
         }
 
         /// <summary>
-        /// Url counts as set as soon as it is non-null, so an empty Url still makes the link
-        /// non-empty. Each script handler counts only when it is non-empty.
+        /// Url and each script handler count only when they are non-empty.
         /// </summary>
         bool ILink.IsEmpty
         {
             get
             {
-                if (url != null)
+                if (!string.IsNullOrEmpty(url))
                 {
                     return false;
                 }
@@ -507,7 +506,7 @@ namespace SysaVo.WinForms
             }
 
             // Human-readable output stores only the Reload bool. Compact output stores the whole
-            // Flags value instead, so the ExpandMacros bit is persisted only in the compact style.
+            // Flags value instead; Load derives the ExpandMacros bit from the Url in both styles.
             if (humanReadable)
             {
                 if (this.propertyManager.ShouldSerialize(writer, PropertyIndex.Reload2))
@@ -770,6 +769,8 @@ namespace SysaVo.WinForms
                     ResetFlags();
                 }
             }
+
+            FixSyncUrl();
         }
 
         /// <summary>
