@@ -181,7 +181,7 @@ namespace SysaVo.WinForms.Internal
                     }
                 }
 
-                desiredHeight = height + 2;
+                desiredHeight = height + 2 + (HasTitle ? TitleHeight : 0);
 
                 return this.desiredHeight;
             }
@@ -189,13 +189,13 @@ namespace SysaVo.WinForms.Internal
 
         /// <summary>
         /// Height of a FixedSize-item window: the rows, the two scroll strips, a 2-pixel border and
-        /// the top separation. Items must be non-null, because items.Count is read directly here.
+        /// the top separation, plus the title band if any. Items must be non-null, because items.Count is read directly here.
         /// </summary>
         int ComputedFixedHeight
         {
             get
             {
-                return itemHeight * Math.Min(FixedSize, items.Count) + ScrollButtonHeight * 2 + 2 + Separation;
+                return itemHeight * Math.Min(FixedSize, items.Count) + ScrollButtonHeight * 2 + 2 + Separation + (HasTitle ? TitleHeight : 0);
             }
         }
 
@@ -410,9 +410,6 @@ namespace SysaVo.WinForms.Internal
 
             if (ShouldDrawScrollButtons)
                 height += ScrollButtonSpace;
-
-            if (HasTitle)
-                height += TitleHeight;
 
             // The form width is set to the item column only. ArrangeItems(ref) and LoadControl
             // widen it when a panel is shown.

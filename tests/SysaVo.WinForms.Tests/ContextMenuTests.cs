@@ -128,6 +128,22 @@ namespace SysaVo.WinForms.Tests
 		}
 
 		[Fact]
+		public void TitledMenuScrollsLikeUntitled()
+		{
+			CommandCollection commands = CommandResources.Create();
+			using (Form form = new Form())
+			{
+				var menu = Show(form, commands, 1009, null, "Many");
+				Assert.Equal(new[] { 1000, 1001 }, menu.MenuItems.Where(i => i.Visible).Select(i => i.ID));
+				Assert.True(menu.MenuItems[0].Location.Y >= 20 + ContextMenu.ScrollButtonSpace);
+
+				Mouse(menu, "OnMouseUp", new Point(10, menu.Height - ContextMenu.BottomSeparation - 2));
+				Assert.Equal(new[] { 1001, 1003 }, menu.MenuItems.Where(i => i.Visible).Select(i => i.ID));
+				menu.Close();
+			}
+		}
+
+		[Fact]
 		public void OutsideClickOwnerMoveAndHideClose()
 		{
 			CommandCollection commands = CommandResources.Create();
