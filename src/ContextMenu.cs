@@ -189,7 +189,8 @@ namespace SysaVo.WinForms.Internal
 
         /// <summary>
         /// Height of a FixedSize-item window: the rows, the two scroll strips, a 2-pixel border and
-        /// the top separation, plus the title band if any. Items must be non-null, because items.Count is read directly here.
+        /// the top separation, plus the title band if any. Items must be non-null, because
+        /// items.Count is read directly here.
         /// </summary>
         int ComputedFixedHeight
         {
@@ -1180,9 +1181,7 @@ namespace SysaVo.WinForms.Internal
             if (this.downState == ScrollState.Disabled)
                 return;
 
-            // The down button is placed from the clip rectangle height, so it lands correctly only
-            // when the whole form is being repainted.
-            pos.Y = e.ClipRectangle.Height - BottomSeparation - pos.Height;
+            pos.Y = this.Height - BottomSeparation - pos.Height;
 
             using (Pen border = new Pen(downColor))
             {

@@ -144,6 +144,25 @@ namespace SysaVo.WinForms.Tests
 		}
 
 		[Fact]
+		public void DownButtonPaintsInPlaceOnPartialRepaint()
+		{
+			CommandCollection commands = CommandResources.Create();
+			using (Form form = new Form())
+			{
+				var menu = Show(form, commands, 1009, null);
+				using (Bitmap bitmap = new Bitmap(menu.Width, menu.Height))
+				using (Graphics g = Graphics.FromImage(bitmap))
+				{
+					typeof(ContextMenu).GetMethod("OnPaint", BindingFlags.Instance | BindingFlags.NonPublic)
+						.Invoke(menu, new object[] { new PaintEventArgs(g, new Rectangle(0, menu.Height - 20, menu.Width, 20)) });
+					Point arrow = new Point(3 + (menu.Width - 7) / 2, menu.Height - ContextMenu.BottomSeparation - ContextMenu.ScrollButtonHeight + 3);
+					Assert.Equal(SystemColors.ControlDark.ToArgb(), bitmap.GetPixel(arrow.X, arrow.Y).ToArgb());
+				}
+				menu.Close();
+			}
+		}
+
+		[Fact]
 		public void OutsideClickOwnerMoveAndHideClose()
 		{
 			CommandCollection commands = CommandResources.Create();
