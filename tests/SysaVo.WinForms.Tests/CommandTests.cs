@@ -231,6 +231,16 @@ namespace SysaVo.WinForms.Tests
 		}
 
 		[Fact]
+		public void DirtyCommandsAreListedOnce()
+		{
+			CommandCollection commands = CommandResources.Create();
+			commands[1000].Text = "Open file";
+			commands[1003].Text = "Middle";
+			commands[1009].Text = "Several";
+			Assert.Equal(new[] { commands[1000], commands[1003], commands[1009] }, commands.GetDirtyCommands());
+		}
+
+		[Fact]
 		public void IgnoreDirtyAndSubCommandChecks()
 		{
 			CommandCollection commands = CommandResources.Create();

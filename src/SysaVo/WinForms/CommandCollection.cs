@@ -698,17 +698,6 @@ namespace SysaVo.WinForms
         if ((cc.State & CommandStates.Dirty)!=0) {
           cmdList.Add(cc);
           }
-        if (cc.SubCommands==null)
-          continue;
-        // Negative entries in a sub-command list are not command ids and are skipped.
-        foreach (int id in cc.SubCommands) {
-          if (id < 0)
-            continue;
-          Command cc2=m_commands[GetCommandIndex(id)];
-          if (cc2!=null && (cc2.State & CommandStates.Dirty)!=0) {
-            cmdList.Add(cc2);
-            }
-          }
         }
       return cmdList.ToArray();
       }
