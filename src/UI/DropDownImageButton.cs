@@ -85,8 +85,7 @@ namespace SysaVo.WinForms.Internal.UI
 			if (this._SelectedItem != null && !string.IsNullOrEmpty(this._SelectedItem.Text))
 			{
 				SizeF textSize = g.MeasureString(this._SelectedItem.Text, ControlStyleUtils.UIFont);
-				// Centres the text vertically on the clip rectangle, not on drawingRect.
-				PointF ptDraw = new PointF((float)drawingRect.X, (float)(clipRectangle.Y + clipRectangle.Height / 2) - textSize.Height / 2);
+				PointF ptDraw = new PointF((float)drawingRect.X, (float)(drawingRect.Y + drawingRect.Height / 2) - textSize.Height / 2);
 
 				textSize.Width = drawingRect.Width;
 

@@ -154,6 +154,26 @@ namespace SysaVo.WinForms.Tests
 		}
 
 		[Fact]
+		public void TextStaysInPlaceOnPartialRepaint()
+		{
+			using (DropDownImageButton button = new DropDownImageButton())
+			{
+				button.Items.Add(new DropDownButtonOption { Text = "Option", Value = 1 });
+				button.SelectedIndex = 0;
+				Func<Rectangle, int> top = clip =>
+				{
+					using (Bitmap bitmap = new Bitmap(120, 23))
+					{
+						using (Graphics g = Graphics.FromImage(bitmap))
+							button.GetType().GetMethod("DrawInnerImage", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(button, new object[] { g, new Rectangle(5, 4, 97, 15), clip });
+						return Enumerable.Range(0, 23).First(y => Enumerable.Range(0, 120).Any(x => bitmap.GetPixel(x, y).A != 0));
+					}
+				};
+				Assert.Equal(top(new Rectangle(0, 0, 120, 23)), top(new Rectangle(0, 12, 120, 11)));
+			}
+		}
+
+		[Fact]
 		public void ItemSizesFromImageAndText()
 		{
 			DropDownButtonItem image = new DropDownButtonItem(new DropDownButtonOption { Image = new Bitmap(16, 16) });
