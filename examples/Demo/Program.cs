@@ -91,6 +91,7 @@ namespace SysaVo.WinForms.Demo
 		private readonly Label status = new Label();
 		private readonly DataTemplate template;
 		private readonly Panel badge = new Panel();
+		private bool changeShown;
 
 		public DemoForm(CommandCollection commands)
 		{
@@ -180,7 +181,10 @@ namespace SysaVo.WinForms.Demo
 		private void Show(string what, CommandsEventArgs e)
 		{
 			ICommand command = ((ICommandCollection)commands)[e.nID];
-			status.Text = string.Format("{0}: {1} ({2}), {3}", what, e.nID, command == null ? "" : command.Text, e.nID2);
+			string text = string.Format("{0}: {1} ({2}), {3}", what, e.nID, command == null ? "" : command.Text, e.nID2);
+			// A two-state or group push raises CommandChange and then CommandEvent: both are shown.
+			status.Text = changeShown ? status.Text + "; " + text : text;
+			changeShown = what == "CommandChange";
 		}
 	}
 }
