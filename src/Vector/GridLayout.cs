@@ -112,7 +112,6 @@ namespace SysaVo.WinForms.Internal.Vector
 		{
 			float total, starTotal, used, extent, remaining, position;
 			int index;
-			bool hasAuto;
 			UnitType unitType;
 			GridPlacement placement;
 			SizeF size;
@@ -125,7 +124,6 @@ namespace SysaVo.WinForms.Internal.Vector
 			starTotal = 0;
 			used = 0;
 			index = 0;
-			hasAuto = false;
 
 			foreach (SizedXamlObject track in tracks)
 			{
@@ -137,8 +135,7 @@ namespace SysaVo.WinForms.Internal.Vector
 					case UnitType.Pixel: used += extent; track.Offset = extent; break;
 					case UnitType.Auto:
 						// An auto track takes the largest measured size of the children that start
-						// in it, but never less than MinExtent. With no such child it stays 0, and
-						// MinExtent is not applied.
+						// in it, but never less than MinExtent.
 						extent = 0;
 						foreach (Shape child in children)
 						{
@@ -149,22 +146,16 @@ namespace SysaVo.WinForms.Internal.Vector
 							if ((columns ? placement.Column : placement.Row) != index) continue;
 							size = child.Measure( graphics, available );
 							extent = System.Math.Max( extent, columns ? size.Width : size.Height );
-							extent = System.Math.Max( track.MinExtent, extent );
 						}
+						extent = System.Math.Max( track.MinExtent, extent );
 
 						used += extent;
 						track.Offset = extent;
-						hasAuto = true;
 						break;
 				}
 
 				index++;
 			}
-
-			// With only pixel tracks, offsets are set but Spread is never assigned here, so cell
-			// origins keep whatever Spread held before.
-			if (starTotal == 0 && !hasAuto)
-				return;
 
 			// Space left after fixed and auto tracks, shared among star tracks by weight. Example:
 			// total 300, one 100px track, stars 1* and 2* get 200*1/3 ≈ 66.7 and 200*2/3 ≈ 133.3.

@@ -47,15 +47,15 @@ namespace SysaVo.WinForms.Internal.Vector
 
 				case UnitType.Percentage:
 					height = this.Height.Value * parentBounds.Height / 100;
-					// Only a percentage height is capped by MaxHeight.
-					if (this.MaxHeight != 0)
-						height = Math.Min(height, this.MaxHeight);
 					break;
 
 				default:
 					height = this.Height.Value;
 					break;
 			}
+
+			if (this.MaxHeight != 0)
+				height = Math.Min(height, this.MaxHeight);
 
 			return new SizeF(width, height);
 		}
