@@ -84,7 +84,7 @@ namespace SysaVo.WinForms.Internal.Vector
 
         /// <summary>
         /// Without a path, the base bounds are used; with one, the stored bound wins unless it is
-        /// empty, in which case the path's own extent is measured on each call.
+        /// empty, in which case the path's own size is measured on each call and placed at rc.
         /// </summary>
         public override RectangleF Bounds(ref RectangleF rc)
         {
@@ -92,7 +92,7 @@ namespace SysaVo.WinForms.Internal.Vector
                 return base.Bounds(ref rc);
 
             if (m_rclBound.IsEmpty)
-                return m_path.GetBounds();
+                return new RectangleF(rc.Location, m_path.GetBounds().Size);
 
             return m_rclBound;
         }

@@ -352,15 +352,15 @@ namespace SysaVo.WinForms.Internal.Vector
 			if (gx == null)
 				return GetPath(null, ref target);
 
-			// Only shapes flagged NeedsTransform are shifted by the offset between parent and own
-			// target; others paint in the parent's coordinates.
+			// Only shapes flagged NeedsTransform, which paint in their own coordinates, are shifted
+			// to their target's location; others paint in the parent's coordinates.
 			if ((m_flags & Flags.NeedsTransform) != 0)
 			{
-				if (parentTarget.Left != target.Left || parentTarget.Top != target.Top)
+				if (target.Left != 0 || target.Top != 0)
 				{
 					oldTransform = gx.Transform;
 					hasTransform = true;
-					gx.TranslateTransform(target.Left - parentTarget.Left, target.Top - parentTarget.Top, MatrixOrder.Append);
+					gx.TranslateTransform(target.Left, target.Top, MatrixOrder.Append);
 				}
 			}
 
@@ -451,11 +451,11 @@ namespace SysaVo.WinForms.Internal.Vector
 
 			if ((m_flags & Flags.NeedsTransform) != 0)
 			{
-				if (parentTarget.Left != target.Left || parentTarget.Top != target.Top)
+				if (target.Left != 0 || target.Top != 0)
 				{
 					oldTransform = gx.Transform;
 					hasTransform = true;
-					gx.TranslateTransform(target.Left - parentTarget.Left, target.Top - parentTarget.Top, MatrixOrder.Append);
+					gx.TranslateTransform(target.Left, target.Top, MatrixOrder.Append);
 				}
 			}
 

@@ -117,12 +117,12 @@ namespace SysaVo.WinForms.Internal.Vector
 
 		public override RectangleF Bounds(ref RectangleF bounds)
 	 	{
-			// The bounds come from the points alone, widened by the stroke thickness; the
-			// passed-in bounds are not used.
+			// The size comes from the points alone, widened by the stroke thickness; the
+			// location is that of the passed-in bounds.
 			if (m_pointsF != null)
-				return VectorUtils.Bounds(m_pointsF, m_strokeThickness);
+				return new RectangleF(bounds.Location, VectorUtils.Bounds(m_pointsF, m_strokeThickness).Size);
 			if (m_points != null)
-				return VectorUtils.Bounds(m_points, m_strokeThickness);
+				return new RectangleF(bounds.Location, VectorUtils.Bounds(m_points, m_strokeThickness).Size);
 			return RectangleF.Empty;
 	 	}
 
