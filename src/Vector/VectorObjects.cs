@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Drawing.Drawing2D;
 
 namespace SysaVo.WinForms.Internal.Vector
 {
@@ -128,12 +129,19 @@ namespace SysaVo.WinForms.Internal.Vector
 
 		public override void Paint(IGraphicsEx graphics, ref RectangleF bounds, Brush brush, Pen pen, ShapePaintInfo info)
 		{
-			// Float points take precedence over integer points, and they are always painted as a
-			// closed polygon even when the shape is open; only integer points honour the Open
-			// flag.
+			// Float points take precedence over integer points; both honour the Open flag.
 			if (m_pointsF != null)
 			{
-				graphics.PaintPolygon(brush, pen, m_pointsF);
+				if ((m_flags & Shape.Flags.Open) != 0)
+				{
+					using (GraphicsPath path = new GraphicsPath())
+					{
+						path.AddLines(m_pointsF);
+						graphics.PaintPath(brush, pen, path);
+					}
+				}
+				else
+					graphics.PaintPolygon(brush, pen, m_pointsF);
 			}
 			else if (m_points != null)
 			{
