@@ -49,10 +49,10 @@ namespace SysaVo.WinForms.Internal.Vector
 
         public override void Apply(Matrix matrix, RectangleF bbox, PointF translation)
         {
-            // RotateAt prepends by default, unlike the other transforms which append; the
-            // translation argument is not used here.
-            matrix.RotateAt(angle, new PointF(bbox.Left + center.X * bbox.Width,
-                bbox.Top + center.Y * bbox.Height));
+            // Appended like the other transforms; the translation moves the center by fractions
+            // of the bounds, as in ScaleTransform.
+            matrix.RotateAt(angle, new PointF(bbox.Left + (center.X + translation.X) * bbox.Width,
+                bbox.Top + (center.Y + translation.Y) * bbox.Height), MatrixOrder.Append);
         }
 
         public override string GetDescription()
