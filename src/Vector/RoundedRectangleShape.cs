@@ -223,8 +223,8 @@ namespace SysaVo.WinForms.Internal.Vector
 			float bottom			= y + h;
 
 			// RectangleF is reused as four radii, not a rectangle: X is top-left, Y top-right,
-			// Width bottom-right, Height bottom-left. The radius is used as the arc box size.
-			RectangleF rcArc		= new RectangleF(x, y, corners.X, corners.X);
+			// Width bottom-right, Height bottom-left. Each arc box is twice the radius.
+			RectangleF rcArc		= new RectangleF(x, y, corners.X * 2, corners.X * 2);
 
 			float right2			= right	 - corners.Y;
 			float bottom2			= bottom - corners.Width;
@@ -238,8 +238,8 @@ namespace SysaVo.WinForms.Internal.Vector
 
 			if(corners.Y != 0)
 			{
-				rcArc.X				= right2;
-				rcArc.Size			= new SizeF(corners.Y, corners.Y);
+				rcArc.X				= right2 - corners.Y;
+				rcArc.Size			= new SizeF(corners.Y * 2, corners.Y * 2);
 				path.AddArc(rcArc, 270, 90);
 			}
 
@@ -250,9 +250,9 @@ namespace SysaVo.WinForms.Internal.Vector
 
 			if(corners.Width != 0)
 			{
-				rcArc.Y				= bottom2;
-				rcArc.Size			= new SizeF(corners.Width, corners.Width);
-				path.AddArc(rcArc, 0, 90);
+				rcArc.Y				= bottom2 - corners.Width;
+				rcArc.Size			= new SizeF(corners.Width * 2, corners.Width * 2);
+				path.AddArc(rcArc.X - corners.Width, rcArc.Y, rcArc.Width, rcArc.Height, 0, 90);
 			}
 
 			path.AddLine(rcArc.X, bottom, x + corners.Height, bottom);
@@ -260,8 +260,8 @@ namespace SysaVo.WinForms.Internal.Vector
 			if(corners.Height != 0)
 			{
 				rcArc.X				= x;
-				rcArc.Y				= bottom - corners.Height;
-				rcArc.Size			= new SizeF(corners.Height, corners.Height);
+				rcArc.Y				= bottom - corners.Height * 2;
+				rcArc.Size			= new SizeF(corners.Height * 2, corners.Height * 2);
 				path.AddArc(rcArc, 90, 90);
 			}
 
