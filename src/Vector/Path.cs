@@ -231,11 +231,6 @@ namespace SysaVo.WinForms.Internal.Vector
                 }
                 else
                 {
-                    // With a stroke, a one-unit-thin rectangle is skipped entirely, stroke
-                    // included.
-                    if (rc.Height == 1 || rc.Width == 1)
-                        return;
-
                     graphics.PaintRectangle(fill, stroke, rc.X, rc.Y, rc.Width, rc.Height);
                 }
             }
