@@ -84,7 +84,7 @@ namespace SysaVo.WinForms.Internal.Vector
 
         /// <summary>
         /// Without a path, the base bounds are used; with one, the stored bound wins unless it is
-        /// empty, in which case the path's own extent is measured on each call.
+        /// empty, in which case the path's own size is measured on each call and placed at rc.
         /// </summary>
         public override RectangleF Bounds(ref RectangleF rc)
         {
@@ -92,7 +92,7 @@ namespace SysaVo.WinForms.Internal.Vector
                 return base.Bounds(ref rc);
 
             if (m_rclBound.IsEmpty)
-                return m_path.GetBounds();
+                return new RectangleF(rc.Location, m_path.GetBounds().Size);
 
             return m_rclBound;
         }
@@ -231,11 +231,6 @@ namespace SysaVo.WinForms.Internal.Vector
                 }
                 else
                 {
-                    // With a stroke, a one-unit-thin rectangle is skipped entirely, stroke
-                    // included.
-                    if (rc.Height == 1 || rc.Width == 1)
-                        return;
-
                     graphics.PaintRectangle(fill, stroke, rc.X, rc.Y, rc.Width, rc.Height);
                 }
             }
