@@ -275,8 +275,8 @@ namespace SysaVo.WinForms.Internal
 		/// </summary>
 		public void DrawStringAngle(string s, Font font, Brush brush, RectangleF rect, StringFormat format, float angle, PointF ptCenter)
 		{
-			// Ignore brush
-			Point pt = new Point((int)rect.X, (int)rect.Y);
+			// Ignore brush; Near, Center and Far anchor the text at the box's start, centre and end.
+			Point pt = new Point((int)(rect.X + rect.Width * (int)format.Alignment / 2), (int)(rect.Y + rect.Height * (int)format.LineAlignment / 2));
 			Size size;
 			if (rect.Width == 0)
 				size = Graphics.MeasureString(s, font).ToSize();
@@ -465,7 +465,7 @@ namespace SysaVo.WinForms.Internal
 
 		public void DrawStringAngle(string s, Font font, Brush brush, RectangleF rect, StringFormat format, float angle)
 		{
-			throw new NotImplementedException();
+			DrawStringAngle(s, font, brush, rect, format, angle, GraphicsEx.GetAnglePivot(rect, format));
 		}
 
 		public void DrawPolygonBorder(Pen pen, Point[] points)

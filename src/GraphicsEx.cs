@@ -531,6 +531,14 @@ namespace SysaVo.WinForms.Internal
 			if (IsBitmapGraphics)
 				return;
 			
+			DrawStringAngle(s, font, brush, rect, format, angle, GetAnglePivot(rect, format));
+		}
+
+		/// <summary>
+		/// The pivot that DrawStringAngle without one turns a layout box's text around.
+		/// </summary>
+		internal static PointF GetAnglePivot(RectangleF rect, StringFormat format)
+		{
   			float x;
 			float y;
 			
@@ -564,7 +572,7 @@ namespace SysaVo.WinForms.Internal
 				y = rect.Bottom;
 			}
 
-			DrawStringAngle(s, font, brush, rect, format, angle, new PointF(x, y));
+			return new PointF(x, y);
 		}
 		
 		public void DrawPolygonBorder(Pen pen, Point[] p)

@@ -142,6 +142,23 @@ namespace SysaVo.WinForms.Tests
 		}
 
 		[Fact]
+		public void MeasureBoundsCoversRotatedTextInLayoutBox()
+		{
+			using (MeasureBoundsGraphics mg = new MeasureBoundsGraphics())
+			{
+				Font font = new Font(FontFamily.GenericSansSerif, 12);
+				StringFormat far = new StringFormat { Alignment = StringAlignment.Far };
+				mg.DrawStringAngle("Hello", font, Brushes.Black, new RectangleF(100, 40, 150, 60), far, 0, new PointF(100, 40));
+				Assert.Equal(250, mg.Bounds.Right);
+
+				// Without a pivot it turns around the aligned corner, 250,40, as GraphicsEx does.
+				mg.ResetBounds();
+				mg.DrawStringAngle("Hello", font, Brushes.Black, new RectangleF(100, 40, 150, 60), far, 90);
+				Assert.True(mg.Bounds.Contains(new Rectangle(235, 1, 11, 37)));
+			}
+		}
+
+		[Fact]
 		public void MeasureBoundsRecordsUnionAndText()
 		{
 			using (MeasureBoundsGraphics mg = new MeasureBoundsGraphics())
