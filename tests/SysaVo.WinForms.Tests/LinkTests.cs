@@ -143,6 +143,7 @@ namespace SysaVo.WinForms.Tests
 			Link loaded = Load(Save(link, SerializationType.SerializeSetProperties), SerializationType.SerializeSetProperties);
 			loaded.Init(spot, host);
 			Assert.Equal("http://site/p?7", ((ILink)loaded).FinalUrl);
+			Assert.True(loaded.Reload);
 		}
 
 		[Fact]

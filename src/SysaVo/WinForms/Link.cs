@@ -739,9 +739,10 @@ namespace SysaVo.WinForms
 
                     if (found)
                     {
-                        // The combined LinkFlags value is stored under the Reload2 index, not
-                        // Flags2, matching what the Reload setter records under that index.
-                        Flags = this.propertyManager.Set(flags, PropertyIndex.Reload2);
+                        // As in the Reload setter, both Reload2 and Flags2 are recorded, so a
+                        // compact Save writes the flags too.
+                        this.propertyManager.Set(reload, PropertyIndex.Reload2);
+                        Flags = this.propertyManager.Set(flags, PropertyIndex.Flags2);
                     }
                 }
 
