@@ -15,7 +15,7 @@ namespace SysaVo.WinForms.Internal.Vector
 		private float				m_cornerPercent;
 		private bool				m_cornerDisable;
 
-		public RoundedRectangleShape() : base(Flags.None)
+		public RoundedRectangleShape() : base(Flags.PaintAlways)
 		{
 			m_corners				= RectangleF.Empty;
 			m_cornerPercent			= 0.2f;

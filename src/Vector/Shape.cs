@@ -348,19 +348,22 @@ namespace SysaVo.WinForms.Internal.Vector
 			GraphicsRegion oldClip = null;
 
 			m_arrrange = target;
+			RectangleF own = target;
 			path = null;
 			if (gx == null)
 				return GetPath(null, ref target);
 
 			// Only shapes flagged NeedsTransform, which paint in their own coordinates, are shifted
-			// to their target's location; others paint in the parent's coordinates.
+			// to their target's location, in the parent's coordinates; their brush, mask and render
+			// transform then use the target at 0,0. Others paint in the parent's coordinates.
 			if ((m_flags & Flags.NeedsTransform) != 0)
 			{
 				if (target.Left != 0 || target.Top != 0)
 				{
 					oldTransform = gx.Transform;
 					hasTransform = true;
-					gx.TranslateTransform(target.Left, target.Top, MatrixOrder.Append);
+					gx.TranslateTransform(target.Left, target.Top, MatrixOrder.Prepend);
+					own.Location = PointF.Empty;
 				}
 			}
 
@@ -369,7 +372,7 @@ namespace SysaVo.WinForms.Internal.Vector
 				Matrix m1 = null;
 				// The origin is stored with 0.5 as the centre, so subtracting 0.5 passes an offset
 				// from centre: the default (0.5, 0.5) becomes (0, 0).
-				Matrix m2 = Transform.GetMatrix(m_matrixOperations, target, new PointF(m_renderTransformOrigin.X - 0.5f, m_renderTransformOrigin.Y - 0.5f));
+				Matrix m2 = Transform.GetMatrix(m_matrixOperations, own, new PointF(m_renderTransformOrigin.X - 0.5f, m_renderTransformOrigin.Y - 0.5f));
 				if (m2 != null)
 				{
 					m1 = gx.Transform;
@@ -405,7 +408,7 @@ namespace SysaVo.WinForms.Internal.Vector
 				// back so the caller's tag survives.
 				object savedTag = gx.CurrentObject;
 
-				path = GetPath(gx, ref target);
+				path = GetPath(gx, ref own);
 
 				if (savedTag != null)
 					gx.CurrentObject = savedTag;
@@ -442,6 +445,7 @@ namespace SysaVo.WinForms.Internal.Vector
 			GraphicsRegion oldClip = null;
 
 			m_arrrange = target;
+			RectangleF own = target;
 
 			if (gx == null)
 			{
@@ -455,7 +459,8 @@ namespace SysaVo.WinForms.Internal.Vector
 				{
 					oldTransform = gx.Transform;
 					hasTransform = true;
-					gx.TranslateTransform(target.Left, target.Top, MatrixOrder.Append);
+					gx.TranslateTransform(target.Left, target.Top, MatrixOrder.Prepend);
+					own.Location = PointF.Empty;
 				}
 			}
 
@@ -480,13 +485,13 @@ namespace SysaVo.WinForms.Internal.Vector
 				if (m_drawBrush != null)
 				{
 					bool brushCreated = false;
-					brush = (Brush)m_drawBrush.CreateObject(gx, this, alpha, ref target, -1, null, ref brushCreated, ref disposeBrush);
+					brush = (Brush)m_drawBrush.CreateObject(gx, this, alpha, ref own, -1, null, ref brushCreated, ref disposeBrush);
 				}
 
 				if (m_opacityMask != null)
 				{
 					bool maskCreated = false;
-					opacityMask = (Brush)m_opacityMask.CreateObject(gx, this, alpha, ref target, -1, null, ref maskCreated, ref disposeOpacityMask);
+					opacityMask = (Brush)m_opacityMask.CreateObject(gx, this, alpha, ref own, -1, null, ref maskCreated, ref disposeOpacityMask);
 					// A mask is only applied when the target has positive width and height;
 					// otherwise no mask item is pushed and none is cleared later.
 					hasOpacityMask = opacityMask != null && target.Width > 0 && target.Height > 0;
@@ -494,13 +499,13 @@ namespace SysaVo.WinForms.Internal.Vector
 						gx.ChangeItem(GraphicsItem.OpacityMask, new GraphicsEx.OpacityMaskInfo
 						{
 							Brush = opacityMask,
-							Bounds = new Rectangle((int)target.X, (int)target.Y, (int)target.Width, (int)target.Height)
+							Bounds = new Rectangle((int)own.X, (int)own.Y, (int)own.Width, (int)own.Height)
 						});
 				}
 
 				if (m_drawPen != null)
 				{
-					pen = (Pen)m_drawPen.CreateObject(gx, this, alpha, ref target, m_strokeThickness, m_strokeAttr, ref penBrushCreated, ref disposePen);
+					pen = (Pen)m_drawPen.CreateObject(gx, this, alpha, ref own, m_strokeThickness, m_strokeAttr, ref penBrushCreated, ref disposePen);
 				}
 				else if ((m_strokeAttr != null && m_pen != null && VectorUtils.ShouldApplyStrokeAttributes(m_strokeAttr, m_pen)) ||
 					(m_pen != null && m_strokeThickness != m_pen.Width && m_strokeThickness > 0))
@@ -522,7 +527,7 @@ namespace SysaVo.WinForms.Internal.Vector
 					pen.DashStyle = m_dashStyle;
 
 				Matrix m1 = null;
-				Matrix m2 = Transform.GetMatrix(m_matrixOperations, target, new PointF(m_renderTransformOrigin.X - 0.5f, m_renderTransformOrigin.Y - 0.5f));
+				Matrix m2 = Transform.GetMatrix(m_matrixOperations, own, new PointF(m_renderTransformOrigin.X - 0.5f, m_renderTransformOrigin.Y - 0.5f));
 				if (m2 != null)
 				{
 					m1 = gx.Transform;
@@ -548,7 +553,7 @@ namespace SysaVo.WinForms.Internal.Vector
 
 				// PaintAlways lets a shape paint even with neither brush nor pen.
 				if (brush != null || pen != null || (m_flags & Flags.PaintAlways) != 0)
-					Paint(gx, ref target, brush, pen, paintInfo);
+					Paint(gx, ref own, brush, pen, paintInfo);
 
 				// The transform is restored before brushes are disposed, but the clip is restored
 				// only after PostPaint, so any effect ends while the clip is still set.

@@ -153,11 +153,10 @@ namespace SysaVo.WinForms.Internal.Vector
         {
             var x = ReadNumber(path, ref i);
             char c;
-            var j = i;
             while (i < path.Length)
             {
                 c = path[i];
-                if ((c >= '0' && c <= '9') || c == '.' || (c == '-' && i == j))
+                if ((c >= '0' && c <= '9') || c == '.' || c == '-')
                     break;
                 i += 1;
             }

@@ -46,13 +46,13 @@ namespace SysaVo.WinForms.Internal.Vector
 			if (content == null)
 				return;
 
-			// A nonzero view width selects the explicit view size; otherwise the content's own
-			// bounds define the view box.
+			// A nonzero view width selects the explicit view size; otherwise the size of the
+			// content's own bounds, at 0,0, defines the view box.
 			RectangleF viewRectangle;
 			if (this.viewSize.Width != 0)
 				viewRectangle = new RectangleF(0, 0, this.viewSize.Width, this.viewSize.Height);
 			else
-				viewRectangle = content.Bounds(ref controlBounds);
+				viewRectangle = new RectangleF(PointF.Empty, content.Bounds(ref controlBounds).Size);
 
 			RectangleF scaleRectangle = viewRectangle;
 			RectangleF margins = content.m_margins;
