@@ -723,26 +723,12 @@ namespace SysaVo.WinForms
 
                     found = reader.Read("Reload", ref reload);
 
-                    LinkFlags flags;
-
-                    // The new flag value is worked out before knowing whether the key was present,
-                    // but it is applied only when found is true. Otherwise the current bits stay
-                    // as they are, unless the reset below runs.
-                    if (reload)
-                    {
-                        flags = Flags | LinkFlags.ReloadRequested;
-                    }
-                    else
-                    {
-                        flags = Flags & ~LinkFlags.ReloadRequested;
-                    }
-
+                    // The setter records both Reload2 and Flags2, so a compact Save writes the
+                    // flags too. When the key is missing, the current bits stay as they are,
+                    // unless the reset below runs.
                     if (found)
                     {
-                        // As in the Reload setter, both Reload2 and Flags2 are recorded, so a
-                        // compact Save writes the flags too.
-                        this.propertyManager.Set(reload, PropertyIndex.Reload2);
-                        Flags = this.propertyManager.Set(flags, PropertyIndex.Flags2);
+                        Reload = reload;
                     }
                 }
 
