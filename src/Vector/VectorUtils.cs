@@ -151,19 +151,7 @@ namespace SysaVo.WinForms.Internal.Vector
 
         public static Point ReadPoint(String path, ref int i, char cMarker, PointF ptCurr)
         {
-            var x = ReadNumber(path, ref i);
-            char c;
-            while (i < path.Length)
-            {
-                c = path[i];
-                if ((c >= '0' && c <= '9') || c == '.' || c == '-')
-                    break;
-                i += 1;
-            }
-            var y = ReadNumber(path, ref i);
-            if (cMarker < 'A' || cMarker > 'Z')
-                return new Point((int)(x + ptCurr.X), (int)(y + ptCurr.Y));
-            return new Point((int)x, (int)y);
+            return Point.Truncate(ReadPointF(path, ref i, cMarker, ptCurr));
         }
 
         /// <summary>
