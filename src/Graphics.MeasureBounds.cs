@@ -205,8 +205,16 @@ namespace SysaVo.WinForms.Internal
 		{
 			// Ignore brush
 			SizeF size = Graphics.MeasureString(s, font, r.Size, format);
-			// Near, Center and Far (0, 1, 2) anchor the text at the box's start, centre and end.
-			DrawString(r.X + r.Width * (int)format.Alignment / 2, r.Y + r.Height * (int)format.LineAlignment / 2, size, format.Alignment, format.LineAlignment);
+			PointF anchor = GetAnchor(r, format);
+			DrawString(anchor.X, anchor.Y, size, format.Alignment, format.LineAlignment);
+		}
+
+		/// <summary>
+		/// Near, Center and Far (0, 1, 2) anchor the text at the box's start, centre and end.
+		/// </summary>
+		static PointF GetAnchor(RectangleF r, StringFormat format)
+		{
+			return new PointF(r.X + r.Width * (int)format.Alignment / 2, r.Y + r.Height * (int)format.LineAlignment / 2);
 		}
 
 		public void DrawString(string s, Font font, Brush brush, float x, float y, StringFormat format)
@@ -275,8 +283,8 @@ namespace SysaVo.WinForms.Internal
 		/// </summary>
 		public void DrawStringAngle(string s, Font font, Brush brush, RectangleF rect, StringFormat format, float angle, PointF ptCenter)
 		{
-			// Ignore brush; Near, Center and Far anchor the text at the box's start, centre and end.
-			Point pt = new Point((int)(rect.X + rect.Width * (int)format.Alignment / 2), (int)(rect.Y + rect.Height * (int)format.LineAlignment / 2));
+			// Ignore brush
+			Point pt = Point.Truncate(GetAnchor(rect, format));
 			Size size;
 			if (rect.Width == 0)
 				size = Graphics.MeasureString(s, font).ToSize();
