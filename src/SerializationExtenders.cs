@@ -801,10 +801,17 @@ namespace SysaVo.WinForms.Internal
                 writer.Write(propertyName + "_Type", type);
             }
 
-            // Type.GetTypeCode returns TypeCode.Empty for a null type, which routes a null value
-            // to the no-op case. An enum's code would be its underlying integer's, so enums take the
-            // Object code that leads to WriteEnum.
-            Write(writer, propertyName, value, type, type != null && type.IsEnum ? System.TypeCode.Object : System.Type.GetTypeCode(type));
+            Write(writer, propertyName, value, type, GetGenericTypeCode(type));
+        }
+
+        /// <summary>
+        /// Type.GetTypeCode returns TypeCode.Empty for a null type, which routes a null value to
+        /// the no-op case. An enum's code would be its underlying integer's, so enums take the
+        /// Object code that leads to WriteEnum and ReadEnum.
+        /// </summary>
+        private static System.TypeCode GetGenericTypeCode(System.Type type)
+        {
+            return type != null && type.IsEnum ? System.TypeCode.Object : System.Type.GetTypeCode(type);
         }
 
         /// <summary>
@@ -821,7 +828,7 @@ namespace SysaVo.WinForms.Internal
                 reader.Read(propertyName + "_Type", ref type);
             }
 
-            object rval = Read(reader, propertyName, value, type, type != null && type.IsEnum ? System.TypeCode.Object : System.Type.GetTypeCode(type), out wasRead);
+            object rval = Read(reader, propertyName, value, type, GetGenericTypeCode(type), out wasRead);
             return rval;
         }
         #endregion
