@@ -230,6 +230,42 @@ namespace SysaVo.WinForms.Tests
 			Assert.Equal("Center", loaded[1003].Text);
 		}
 
+		// With maxId -1 the id range ends at the last resource command, so its edits are saved.
+		[Fact]
+		public void EditsAreSavedWithAnOpenIdRange()
+		{
+			CommandCollection.CmdUI = new CommandUI();
+			CommandCollection commands = new CommandCollection();
+			((ICommandCollection)commands).Init(CommandResources.Standard(), 16, 1000, -1, 5000);
+			commands[1000].Text = "Open file";
+
+			MemoryStream stream = new MemoryStream();
+			PersistBinaryWrite writer = new PersistBinaryWrite(stream);
+			writer.Start(commands, "CMDS");
+			((IPersistable)commands).Save(writer);
+			writer.Dispose();
+
+			stream.Position = 0;
+			CommandCollection loaded = new CommandCollection();
+			PersistBinaryRead reader = new PersistBinaryRead(stream);
+			reader.Start(loaded, "CMDS");
+			((IPersistable)loaded).Load(reader);
+			((ICommandCollection)loaded).Init(CommandResources.Standard(), 16, 1000, -1, 5000);
+			Assert.Equal("Open file", loaded[1000].Text);
+		}
+
+		[Fact]
+		public void CopyToFillsAnArrayOfCount()
+		{
+			CommandCollection commands = new CommandCollection();
+			Command own = new Command(6000);
+			commands.Add(own);
+			Command[] items = new Command[commands.Count];
+			commands.CopyTo(items, 0);
+			Assert.Same(own, items[0]);
+			Assert.Equal(new[] { own }, new List<Command>(commands));
+		}
+
 		[Fact]
 		public void DirtyCommandsAreListedOnce()
 		{

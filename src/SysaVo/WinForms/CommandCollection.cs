@@ -220,8 +220,8 @@ namespace SysaVo.WinForms
         m_count=m_resourceCount;
         }
       m_minId=minId;
-      // A maxId of -1 means the id range ends at the resource count.
-      m_maxId=(maxId==-1)? m_resourceCount : maxId;
+      // A maxId of -1 means the id range ends at the last resource command.
+      m_maxId=(maxId==-1)? m_minId+m_resourceCount-1 : maxId;
       m_reservedItems=reservedStart;
       // The reserved top starts at reservedStart only once, so reservations made earlier survive a
       // repeated Init.
@@ -749,7 +749,7 @@ namespace SysaVo.WinForms
     /// <param name="index">The zero-based index in <var>items</var> at which copying begins.</param>
     public void CopyTo(Command[] items,int index)
       {
-      m_commands.CopyTo(items,index);
+      Array.Copy(m_commands,0,items,index,m_count);
       }
     
     public int Count { 
@@ -766,7 +766,7 @@ namespace SysaVo.WinForms
       #region ICollection Members
     void ICollection.CopyTo(Array array,int index)
       {
-      m_commands.CopyTo(array,index);
+      Array.Copy(m_commands,0,array,index,m_count);
       }
     bool ICollection.IsSynchronized
       {
@@ -784,7 +784,7 @@ namespace SysaVo.WinForms
       }
     void ICollection<Command>.CopyTo(Command[] array,int arrayIndex)
       {
-      m_commands.CopyTo(array,arrayIndex);
+      Array.Copy(m_commands,0,array,arrayIndex,m_count);
       }
     bool ICollection<Command>.IsReadOnly
       {
