@@ -236,6 +236,8 @@ namespace SysaVo.WinForms.Internal
 
                 ((Control)tag).MouseClick -= new MouseEventHandler(OnOutsideClick);
             }
+
+            ((Control)tag).VisibleChanged -= new EventHandler(OnOwnerVisibleChanged);
         }
 
         internal void OnOwnerMoved(object sender, EventArgs e)

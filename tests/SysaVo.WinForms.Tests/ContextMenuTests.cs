@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using SysaVo.WinForms.Internal;
 using ContextMenu = SysaVo.WinForms.Internal.ContextMenu;
@@ -183,6 +184,31 @@ namespace SysaVo.WinForms.Tests
 				Application.DoEvents();
 				Assert.False(menu.Visible);
 			}
+		}
+
+		// A menu closed otherwise than by hiding its owner no longer hangs on the owner's
+		// VisibleChanged.
+		[Fact]
+		public void ClosedMenuIsNotKeptByItsOwner()
+		{
+			CommandCollection commands = CommandResources.Create();
+			using (Form form = new Form())
+			{
+				WeakReference closed = ShowAndCloseOutside(form, commands);
+				Show(form, commands, 1005, null).Close();
+				GC.Collect();
+				GC.WaitForPendingFinalizers();
+				Assert.False(closed.IsAlive);
+			}
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		static WeakReference ShowAndCloseOutside(Form form, CommandCollection commands)
+		{
+			var menu = Show(form, commands, 1005, null);
+			Cursor.Position = new Point(menu.Right + 50, menu.Bottom + 50);
+			Mouse(form, "OnMouseClick", Point.Empty);
+			return new WeakReference(menu);
 		}
 
 		[Fact]
