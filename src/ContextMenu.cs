@@ -528,8 +528,13 @@ namespace SysaVo.WinForms.Internal
 
             this.SuspendLayout();
 
+            // The old container is disposed without the panels, which stay cached in controls.
             if (customControl != null)
+            {
                 Controls.Remove(customControl);
+                customControl.Controls.Clear();
+                customControl.Dispose();
+            }
 
             Panel container = new Panel();
             container.AutoSize = true;

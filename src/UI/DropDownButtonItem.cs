@@ -76,7 +76,7 @@ namespace SysaVo.WinForms.Internal.UI
                 pen = new Pen(MenuColors.MenuBorderHighlighted);
                 try
                 {
-                    Rectangle clipRectangle = e.ClipRectangle;
+                    Rectangle clipRectangle = this.ClientRectangle;
                     // DrawRectangle covers Width+1 by Height+1 pixels, so shrinking by one keeps
                     // the right and bottom edges inside the area.
                     --clipRectangle.Height;
@@ -125,15 +125,21 @@ namespace SysaVo.WinForms.Internal.UI
         private void ResetBounds()
         {
             Graphics graphics = null;
+            Image image = null;
             // A 1x1 bitmap only supplies a Graphics for measuring text; with no text graphics
             // stays null and only image and margins count.
             if (!string.IsNullOrEmpty(this.Text))
             {
-                Image image = new Bitmap(1, 1);
+                image = new Bitmap(1, 1);
                 graphics = Graphics.FromImage(image);
             }
             this.ResetWidth(graphics);
             this.ResetHeight(graphics);
+            if (graphics != null)
+            {
+                graphics.Dispose();
+                image.Dispose();
+            }
         }
 
         private void ResetHeight(Graphics graphics)
@@ -161,8 +167,7 @@ namespace SysaVo.WinForms.Internal.UI
             {
                 this.Width = this.Width + 20;
                 int width = this.Width;
-                // Width is measured with this.Font while painting uses ControlStyleUtils.UIFont.
-                SizeF sizeF = graphics.MeasureString(this.Text, this.Font);
+                SizeF sizeF = graphics.MeasureString(this.Text, ControlStyleUtils.UIFont);
                 this.Width = width + (int)sizeF.Width;
             }
             // Example: 4 + 16 image + 20 + 50 text + 8 = 98 pixels.
