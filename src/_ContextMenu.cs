@@ -38,6 +38,7 @@ namespace SysaVo.WinForms.Internal {
 					if (name==null) continue;
 					string key = name.Value;
 					if (key==null) continue;
+					if (!child.HasChildNodes) continue;
 					// Keys look like "P:Namespace.Type.Member"; skipping past the second dot keeps
 					// the rest, so "P:A.B.C.D" becomes "C.D". With fewer dots the search restarts
 					// from the start or returns -1, and the key is cut at whatever dot is found or
@@ -131,6 +132,7 @@ namespace SysaVo.WinForms.Internal {
 			modalForm.ControlBox = false;
 			modalForm.FormBorderStyle = FormBorderStyle.FixedToolWindow;
 			modalForm.Size = rc.Size;
+			form.Disposed += delegate(object sender, EventArgs e) { modalForm.Dispose(); };
 			form.Show(modalForm);
 		}
 		
