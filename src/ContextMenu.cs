@@ -236,6 +236,8 @@ namespace SysaVo.WinForms.Internal
 
                 ((Control)tag).MouseClick -= new MouseEventHandler(OnOutsideClick);
             }
+
+            ((Control)tag).VisibleChanged -= new EventHandler(OnOwnerVisibleChanged);
         }
 
         internal void OnOwnerMoved(object sender, EventArgs e)
@@ -526,8 +528,13 @@ namespace SysaVo.WinForms.Internal
 
             this.SuspendLayout();
 
+            // The old container is disposed without the panels, which stay cached in controls.
             if (customControl != null)
+            {
                 Controls.Remove(customControl);
+                customControl.Controls.Clear();
+                customControl.Dispose();
+            }
 
             Panel container = new Panel();
             container.AutoSize = true;
