@@ -129,7 +129,10 @@ namespace SysaVo.WinForms.Internal
 			}
 			set 
 			{
-				fGraphics.Graphics = value;
+				if (fGraphics == null)
+					fGraphics = new GraphicsEx(value, false);
+				else
+					fGraphics.Graphics = value;
 			}
 		}
 

@@ -1009,7 +1009,8 @@ namespace SysaVo.WinForms.Internal
 				BitmapData bitmapData = bitmap.LockBits(lockBounds, ImageLockMode.ReadWrite, bitmap.PixelFormat);
 				BitmapData attrData   = brushBitmap.LockBits(lockBounds, ImageLockMode.ReadOnly, brushBitmap.PixelFormat);
 
-				int probeOffset = bitmapData.Stride + 3;
+				// The first pixel's alpha, inside the buffer however few rows the mask has.
+				int probeOffset = 3;
 
 				/* dummy read of the mask bits */
 				Marshal.ReadByte(attrData.Scan0, probeOffset);
@@ -1076,14 +1077,14 @@ namespace SysaVo.WinForms.Internal
 		{
 			switch (effectName)
 			{
-			case "BlurBitmapEffect":
+			case null:
+			default:
 				PushGraphics(new EmptyLayer());
 				
 				nestedBitmapGraphics++;
 				break;
 
-			case null:
-			default:
+			case "BlurBitmapEffect":
 
 				// uiSize is set only by FromImage(Image, bool), so this layer's size comes from
 				// that image.

@@ -114,6 +114,26 @@ namespace SysaVo.WinForms.Tests
 		}
 
 		[Fact]
+		public void BlurEffectBlursAndOtherEffectsDrawNothing()
+		{
+			Bitmap bmp = new Bitmap(60, 60);
+			using (GraphicsEx gx = GraphicsEx.FromImage(bmp, false))
+			{
+				IGraphicsEx ix = gx;
+				ix.StartEffect("BlurBitmapEffect");
+				gx.PaintRectangle(Brushes.Red, null, 15, 15, 30, 30);
+				ix.EndEffect();
+				ix.StartEffect("Unknown");
+				gx.PaintRectangle(Brushes.Blue, null, 0, 0, 60, 60);
+				ix.EndEffect();
+			}
+
+			Assert.Equal(Red, bmp.GetPixel(30, 30));
+			Assert.InRange(bmp.GetPixel(15, 30).A, 1, 254);
+			Assert.Equal(0, bmp.GetPixel(2, 2).A);
+		}
+
+		[Fact]
 		public void LogicalToScreenScalesByDpi()
 		{
 			Assert.True(GraphicsEx.ScreenDpi > 0);
@@ -155,6 +175,21 @@ namespace SysaVo.WinForms.Tests
 				mg.ResetBounds();
 				mg.DrawStringAngle("Hello", font, Brushes.Black, new RectangleF(100, 40, 150, 60), far, 90);
 				Assert.True(mg.Bounds.Contains(new Rectangle(235, 1, 11, 37)));
+			}
+		}
+
+		[Fact]
+		public void MeasureBoundsMeasuresWithAssignedGraphicsAndLeavesIt()
+		{
+			Bitmap bmp = new Bitmap(10, 10);
+			using (Graphics g = Graphics.FromImage(bmp))
+			{
+				using (MeasureBoundsGraphics mg = new MeasureBoundsGraphics())
+				{
+					mg.Graphics = g;
+					Assert.True(mg.MeasureString("Hello", new Font(FontFamily.GenericSansSerif, 12), 0, false).Width > 10);
+				}
+				g.Clear(Red);
 			}
 		}
 
