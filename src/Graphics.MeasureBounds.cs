@@ -306,6 +306,7 @@ namespace SysaVo.WinForms.Internal
 			org[3] = new Point(r.X + r.Width, r.Y + r.Height);
 			Point[] points = org;
 			mx.TransformPoints(points);
+			mx.Dispose();
 			foreach (Point p in points)
 				ExpandBounds(p);
 		}
@@ -332,6 +333,7 @@ namespace SysaVo.WinForms.Internal
 			mx.Translate(p.X, p.Y);
 			mx.Rotate(angle);
 			mx.TransformPoints(points);
+			mx.Dispose();
 			foreach (Point point in points)
 				ExpandBounds(point);
 		}

@@ -202,6 +202,8 @@ namespace SysaVo.WinForms.Internal
 			regions = Graphics.MeasureCharacterRanges(s, font, r, fmt);
 			
 			r = regions[0].GetBounds(Graphics);
+			regions[0].Dispose();
+			fmt.Dispose();
 			
 			// Right and Bottom include the bounds' offset from the origin, and one pixel is added
 			// on each axis.
