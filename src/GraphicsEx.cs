@@ -1087,6 +1087,9 @@ namespace SysaVo.WinForms.Internal
 				break;
 
 			case "BlurBitmapEffect":
+				// Without an image's size there is no layer to blur into, so it draws nothing.
+				if (uiSize.IsEmpty)
+					goto default;
 
 				// uiSize is set only by FromImage(Image, bool), so this layer's size comes from
 				// that image.
