@@ -17,11 +17,12 @@ namespace SysaVo.WinForms.Internal
         bool changed;
 
         /// <summary>
-        /// The base name comes from item.ToString(), so a null item throws here; the collection
-        /// converter passes every element through, nulls included.
+        /// The base name comes from item.ToString(); the base refuses an empty name, so a null
+        /// item, or one whose text is empty, is named by its index. The collection converter
+        /// passes every element through, nulls included.
         /// </summary>
         public ListItemPropertyDescriptor(object item, int index)
-            : base(item.ToString(), null)
+            : base(String.IsNullOrEmpty(item?.ToString()) ? "[" + index + "]" : item.ToString(), null)
         {
             this.index = index;
             this.item = item;
@@ -68,13 +69,20 @@ namespace SysaVo.WinForms.Internal
         {
             get
             {
-                return item.GetType();
+                return item == null ? typeof(object) : item.GetType();
             }
         }
 
+        /// <summary>
+        /// The grid hands in the collection as the component; the new value replaces the element
+        /// at this index there too.
+        /// </summary>
         public override void SetValue(object component, object value)
         {
             item = value;
+            ((IList)component)[index] = value;
+            changed = true;
+            OnValueChanged(component, EventArgs.Empty);
         }
 
         public override bool CanResetValue(object component)
@@ -86,7 +94,7 @@ namespace SysaVo.WinForms.Internal
         {
             get
             {
-                return item.GetType();
+                return item == null ? typeof(object) : item.GetType();
             }
         }
 

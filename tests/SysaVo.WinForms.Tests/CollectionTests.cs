@@ -92,6 +92,25 @@ namespace SysaVo.WinForms.Tests
 			Assert.Equal("z", ((IIndexableEnumerable)new MonitoredCollection<string> { "z" })[0]);
 		}
 
+		// The property grid's rows of a collection: null and empty elements show, and a new value replaces
+		// the element, is raised and is marked for saving.
+		[Fact]
+		public void ListItemDescriptorsShowNullAndReplaceElements()
+		{
+			var list = new MonitoredCollection<string> { "a", null, "" };
+			PropertyDescriptorCollection rows = new CollectionTypeConverter().GetProperties(null, list, null);
+			Assert.Equal("[1]", rows[1].DisplayName);
+			Assert.NotNull(rows[1].Converter);
+			Assert.Equal("[2]", rows[2].DisplayName);
+
+			int raised = 0;
+			rows[0].AddValueChanged(list, (s, e) => raised++);
+			rows[0].SetValue(list, "c");
+			Assert.Equal(new[] { "c", null, "" }, list);
+			Assert.Equal(1, raised);
+			Assert.True(rows[0].ShouldSerializeValue(list));
+		}
+
 		// A reader keeping old values undoes the inserts and removals made since the last load, so
 		// stored items meet the indexes they were saved at.
 		[Fact]
