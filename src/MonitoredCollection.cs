@@ -106,13 +106,15 @@ namespace SysaVo.WinForms.Internal
 
         protected virtual void OnCollectionChanged(ListChangedEventArgs e)
         {
-            // Without subscribers there is nothing to invoke, because the field stays null.
-            if (_collectionChanged is null)
+            // Without subscribers there is nothing to invoke, because the field stays null. The
+            // field is read once, so a handler removed meanwhile on another thread leaves no null.
+            var handler = _collectionChanged;
+            if (handler is null)
             {
                 return;
             }
 
-            _collectionChanged(this, e);
+            handler(this, e);
         }
 
         /// <summary>
@@ -126,9 +128,15 @@ namespace SysaVo.WinForms.Internal
             set
             {
                 IsReplacing = true;
-                RemoveAt(index);
-                Insert(index, value);
-                IsReplacing = false;
+                try
+                {
+                    RemoveAt(index);
+                    Insert(index, value);
+                }
+                finally
+                {
+                    IsReplacing = false;
+                }
             }
         }
 
