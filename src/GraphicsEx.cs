@@ -202,6 +202,8 @@ namespace SysaVo.WinForms.Internal
 			regions = Graphics.MeasureCharacterRanges(s, font, r, fmt);
 			
 			r = regions[0].GetBounds(Graphics);
+			regions[0].Dispose();
+			fmt.Dispose();
 			
 			// Right and Bottom include the bounds' offset from the origin, and one pixel is added
 			// on each axis.
@@ -1009,7 +1011,8 @@ namespace SysaVo.WinForms.Internal
 				BitmapData bitmapData = bitmap.LockBits(lockBounds, ImageLockMode.ReadWrite, bitmap.PixelFormat);
 				BitmapData attrData   = brushBitmap.LockBits(lockBounds, ImageLockMode.ReadOnly, brushBitmap.PixelFormat);
 
-				int probeOffset = bitmapData.Stride + 3;
+				// The first pixel's alpha, inside the buffer however few rows the mask has.
+				int probeOffset = 3;
 
 				/* dummy read of the mask bits */
 				Marshal.ReadByte(attrData.Scan0, probeOffset);
@@ -1076,14 +1079,17 @@ namespace SysaVo.WinForms.Internal
 		{
 			switch (effectName)
 			{
-			case "BlurBitmapEffect":
+			case null:
+			default:
 				PushGraphics(new EmptyLayer());
 				
 				nestedBitmapGraphics++;
 				break;
 
-			case null:
-			default:
+			case "BlurBitmapEffect":
+				// Without an image's size there is no layer to blur into, so it draws nothing.
+				if (uiSize.IsEmpty)
+					goto default;
 
 				// uiSize is set only by FromImage(Image, bool), so this layer's size comes from
 				// that image.
