@@ -66,9 +66,8 @@ namespace SysaVo.WinForms.Internal.Vector
             {
                 var child = (Shape)children[i];
 
-                // Every child must have its dock set before arranging, because a child with no
-                // dock value cannot be cast to Dock here.
-                Dock dock = (Dock)child.m_parentData;
+                // A child with no dock value fills the space the earlier children left.
+                Dock dock = child.m_parentData == null ? Dock.Fill : (Dock)child.m_parentData;
 
                 // Each child starts from the full current rectangle and is then narrowed to its
                 // own strip.

@@ -416,6 +416,8 @@ namespace SysaVo.WinForms.Internal.Vector
 				if (m2 != null)
 					gx.Transform = m1;
 
+				PostPaint(gx);
+
 				if (m_clip != null)
 				{
 					// The region set above is owned here and disposed before the previous clip is

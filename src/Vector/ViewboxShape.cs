@@ -75,9 +75,10 @@ namespace SysaVo.WinForms.Internal.Vector
 			g.TranslateTransform(controlBounds.Left, controlBounds.Top, MatrixOrder.Prepend);
 			g.ScaleTransform(scaleX, scaleY, MatrixOrder.Prepend);
 
-			RectangleF childRect = scaleRectangle;
-			// The content gets the unscaled rectangle as both data and control bounds, since the
-			// transform does the sizing.
+			RectangleF childRect = viewRectangle;
+			// The content gets the unscaled view rectangle, without the margins the translation
+			// above already applied, as both data and control bounds, since the transform does
+			// the sizing.
 			content.Draw(g, ref childRect, ref childRect, alpha, paintInfo);
 
 			g.Transform = oldMatrix;
