@@ -7,7 +7,7 @@ using System.Net;
 namespace SysaVo.WinForms.Internal.Vector
 {
   /// <summary>
-  /// Resolves every external entity to one shared empty stream, so referenced content never gets
+  /// Resolves every external entity to an empty stream, so referenced content never gets
   /// loaded.
   /// </summary>
   class EmptyXmlResolver : XmlResolver
@@ -26,6 +26,9 @@ namespace SysaVo.WinForms.Internal.Vector
 
     public override object GetEntity(Uri absoluteUri, string role, Type ofObjectToReturn)
     {
+      // The reader closes each entity's stream once read, so a closed one is replaced.
+      if (!m_nullstream.CanRead)
+        m_nullstream = new MemoryStream();
       return m_nullstream;
     }
   }

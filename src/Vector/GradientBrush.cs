@@ -109,14 +109,19 @@ namespace SysaVo.WinForms.Internal.Vector
 
         public override object CreateObject(IGraphicsEx graphics, Shape shape, float opacity, ref RectangleF bounds, float strokeWidth, StrokeAttributes strokeAttributes, ref bool cacheable, ref bool isGradient)
         {
+            // A gradient without stops paints nothing, like an empty blend.
+            if (this.gradientStops == null)
+            {
+                return null;
+            }
             // The end stops are padded only once, the first time the base blend is built. The
             // added stops change the gradientStops list itself.
             if (this.BaseColorBlend == null && this.gradientStops != null)
             {
                 bool ascending = true;
-                // Direction is checked only when there are more than two stops. With one or two
-                // stops the list is always treated as ascending.
-                if (this.gradientStops.Count > 2)
+                // Direction is checked only when there are two stops or more. With one stop the
+                // list is always treated as ascending.
+                if (this.gradientStops.Count > 1)
                 {
                     ascending = this.gradientStops[0].GetOffset() < this.gradientStops[1].GetOffset();
                 }
@@ -135,16 +140,18 @@ namespace SysaVo.WinForms.Internal.Vector
                 }
                 else
                 {
-                    // Descending stops get a stop at offset 1 inserted at index 1, using the first
-                    // stop's colour. A stop at offset 0 is appended using the last stop's colour.
+                    // Descending stops get a copy of the first colour at offset 1 inserted before
+                    // them and one of the last colour at offset 0 appended, and are then reversed
+                    // so the blend runs from 0 to 1 like ascending stops.
                     if (this.gradientStops[0].GetOffset() != 1f)
                     {
-                        this.gradientStops.Insert(1, new GradientStop(1f, this.gradientStops[0].GetColor()));
+                        this.gradientStops.Insert(0, new GradientStop(1f, this.gradientStops[0].GetColor()));
                     }
                     if (this.gradientStops[this.gradientStops.Count - 1].GetOffset() != 0f)
                     {
                         this.gradientStops.Add(new GradientStop(0f, this.gradientStops[this.gradientStops.Count - 1].GetColor()));
                     }
+                    this.gradientStops.Reverse();
                 }
                 this.BaseColorBlend = this.BuildColorBlend(this.gradientStops, this.IsMirrored, out this.StartColor, out this.EndColor);
             }

@@ -485,7 +485,7 @@ namespace SysaVo.WinForms.Internal.Vector
         /// <summary>
         /// This returns the text after the first '=' at or past startIndex. A braced value is
         /// returned with its braces, so "a={x,y},b" yields "{x,y}". An unbraced value ends before
-        /// the next ',' or '}'.
+        /// the next ',' or '}', or at the end of the text.
         /// </summary>
         internal static string ExtractValueSpan(string text, int startIndex)
         {
@@ -494,6 +494,8 @@ namespace SysaVo.WinForms.Internal.Vector
                 index2 = text.IndexOf('}', index) + 1;
             else
                 index2 = text.IndexOfAny(new char[] { ',', '}' }, index);
+            if (index2 == -1)
+                index2 = text.Length;
             return text.Substring(index, index2 - index);
         }
 
