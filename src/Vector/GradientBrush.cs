@@ -197,6 +197,8 @@ namespace SysaVo.WinForms.Internal.Vector
                 return this.cachedPen;
             }
             Pen pen = new Pen(brush, strokeWidth);
+            // The pen keeps its own copy of the brush.
+            brush.Dispose();
             if (strokeAttributes != null)
             {
                 VectorUtils.ApplyStrokeAttributes(pen, strokeAttributes);
@@ -302,11 +304,11 @@ namespace SysaVo.WinForms.Internal.Vector
                 for (int i = 0; i < count; i++)
                 {
                     float position = colorBlend.Positions[i] * this.Length;
-                    // When reversed, only the inner positions are flipped. The first and last keep
-                    // their mapped places.
+                    // When reversed, the inner positions are mirrored from the opposite index, as
+                    // the colours are. The first and last keep their mapped places.
                     if (this.IsReversed && i != 0 && i != count - 1)
                     {
-                        position = this.Length - position;
+                        position = this.Length - colorBlend.Positions[count - i - 1] * this.Length;
                     }
                     positions[i + shift] = position / this.Scale + offsetRatio;
                 }

@@ -19,7 +19,11 @@ namespace SysaVo.WinForms.Internal.Vector
             {
                 // The file is read lazily on the first draw, so a missing or unreadable file
                 // throws here rather than during parsing.
-                brush = new TextureBrush(Image.FromFile(source));
+                // The brush keeps its own copy of the image, so the file is released at once.
+                using (Image image = Image.FromFile(source))
+                {
+                    brush = new TextureBrush(image);
+                }
             }
             
             // Callers must not dispose the returned brush because this instance keeps and reuses

@@ -571,6 +571,8 @@ namespace SysaVo.WinForms.Internal.Vector
 						opacityMask.Dispose();
 					gx.ChangeItem(GraphicsItem.OpacityMask, null);
 				}
+				else if (opacityMask != null && disposeOpacityMask)
+					opacityMask.Dispose();
 
 				if (pen != null)
 				{

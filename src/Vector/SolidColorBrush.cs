@@ -5,7 +5,7 @@ namespace SysaVo.WinForms.Internal.Vector
 {
     /// <summary>
     /// Solid fill or outline pen whose color alpha is scaled by the alpha argument, cached until
-    /// alpha or thickness changes.
+    /// alpha, thickness or stroke attributes change.
     /// </summary>
     public sealed class SolidColorBrush : VectorBrush
     {
@@ -13,6 +13,7 @@ namespace SysaVo.WinForms.Internal.Vector
         private object cachedObject;
         private float cachedAlpha;
         private float cachedThickness;
+        private StrokeAttributes cachedStrokeAttr;
         
         public SolidColorBrush()
         {
@@ -35,9 +36,9 @@ namespace SysaVo.WinForms.Internal.Vector
 
             if (this.cachedObject != null)
             {
-                // Exact float equality: any different alpha or thickness replaces the cached
-                // object.
-                if ((alpha == this.cachedAlpha) && (thickness == this.cachedThickness))
+                // Exact float equality: any different alpha, thickness or stroke attributes
+                // replace the cached object.
+                if ((alpha == this.cachedAlpha) && (thickness == this.cachedThickness) && (strokeAttr == this.cachedStrokeAttr))
                 {
                     return this.cachedObject;
                 }
@@ -47,6 +48,7 @@ namespace SysaVo.WinForms.Internal.Vector
 
             this.cachedAlpha = alpha;
             this.cachedThickness = thickness;
+            this.cachedStrokeAttr = strokeAttr;
 
             // A thickness of -1 requests a fill brush; any other value builds a pen of that width.
             if (thickness == -1)

@@ -19,6 +19,7 @@ namespace SysaVo.WinForms.Internal.Vector
 		{
 			this.offset = offset;
 			this.color = color;
+			this.opacity = 1f;
 		}
 		public float GetOffset()
 		{

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Security.Cryptography;
 
 namespace SysaVo.WinForms.Internal.Vector
@@ -44,9 +45,9 @@ namespace SysaVo.WinForms.Internal.Vector
       {
         case -3: return m_source;
         case -2: if (m_merge) return ""; else return null;
-        case -1: if (m_offsetX != 0 || m_offsetY != 0) return m_offsetX.ToString() + "," + m_offsetY.ToString(); else return null;
+        case -1: if (m_offsetX != 0 || m_offsetY != 0) return m_offsetX.ToString(CultureInfo.InvariantCulture) + "," + m_offsetY.ToString(CultureInfo.InvariantCulture); else return null;
         case 0: return "feGaussianBlur";
-        case 1: if (name) return "stdDeviation"; else return m_radius.ToString();
+        case 1: if (name) return "stdDeviation"; else return m_radius.ToString(CultureInfo.InvariantCulture);
       }
 
       return null;
