@@ -416,6 +416,8 @@ namespace SysaVo.WinForms.Internal.Vector
 				if (m2 != null)
 					gx.Transform = m1;
 
+				PostPaint(gx);
+
 				if (m_clip != null)
 				{
 					// The region set above is owned here and disposed before the previous clip is
@@ -569,6 +571,8 @@ namespace SysaVo.WinForms.Internal.Vector
 						opacityMask.Dispose();
 					gx.ChangeItem(GraphicsItem.OpacityMask, null);
 				}
+				else if (opacityMask != null && disposeOpacityMask)
+					opacityMask.Dispose();
 
 				if (pen != null)
 				{
