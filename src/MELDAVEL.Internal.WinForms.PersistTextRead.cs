@@ -342,14 +342,16 @@ namespace SysaVo.WinForms.Internal
                 return false;
             }
             value = new CultureInfo( culture );
-            string groupBySeparator = null;
-            int negativePattern = 0;
-            string currencySymbol = null;
-            int currencyNegativePattern = 0;
-            Read( propertyName, ref groupBySeparator );
-            Read( propertyName, ref negativePattern );
-            Read( propertyName, ref currencySymbol );
-            Read( propertyName, ref currencyNegativePattern );
+            string groupBySeparator = value.NumberFormat.NumberGroupSeparator;
+            int negativePattern = value.NumberFormat.NumberNegativePattern;
+            string currencySymbol = value.NumberFormat.CurrencySymbol;
+            int currencyNegativePattern = value.NumberFormat.CurrencyNegativePattern;
+            // The element holds only the name; an override of the number format is a value of its own,
+            // and the culture keeps its own format where none is stored.
+            Read( propertyName + ".NumberGroupSeparator", ref groupBySeparator );
+            Read( propertyName + ".NumberNegativePattern", ref negativePattern );
+            Read( propertyName + ".CurrencySymbol", ref currencySymbol );
+            Read( propertyName + ".CurrencyNegativePattern", ref currencyNegativePattern );
             value.NumberFormat.NumberGroupSeparator = groupBySeparator;
             value.NumberFormat.NumberNegativePattern = negativePattern;
             value.NumberFormat.CurrencySymbol = currencySymbol;
@@ -363,7 +365,8 @@ namespace SysaVo.WinForms.Internal
         /// <seealso cref="IPersistReader.Read(string, ref Type)"/>
         public bool Read( string propertyName, ref Type value )
         {
-            OpenElement( propertyName );
+            if ( !OpenElement( propertyName ) )
+                return false;
             value = this.GetTypeFromText();
             CloseElementIfOpened( propertyName );
             return true;
@@ -491,8 +494,10 @@ namespace SysaVo.WinForms.Internal
             {
                 if ( Enum.GetUnderlyingType( enumType ) == typeof( int ) )
                     value = ( ulong ) ( int ) Enum.Parse( enumType, text, true );
+                else if ( Enum.GetUnderlyingType( enumType ) == typeof( ulong ) )
+                    value = Convert.ToUInt64( Enum.Parse( enumType, text, true ) );
                 else
-                    value = ( ulong ) ( long ) Enum.Parse( enumType, text, true );
+                    value = ( ulong ) Convert.ToInt64( Enum.Parse( enumType, text, true ) );
                 wasRead = true;
                 return value;
             }
@@ -589,6 +594,8 @@ namespace SysaVo.WinForms.Internal
         public void CloseElement()
         {
             ElementScope lastScope = m_objects.Pop();
+            if ( lastScope.AssemblyPushed )
+                m_assemblies.Pop();
             CollapseNode( lastScope.Node );
         }
         #endregion

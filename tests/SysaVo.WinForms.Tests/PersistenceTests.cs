@@ -13,6 +13,8 @@ namespace SysaVo.WinForms.Tests
 {
 	public enum Shade { Light, Dark = 7 }
 
+	public enum Tone : byte { Low, High }
+
 	public sealed class Node : IPersistable
 	{
 		public int N; public string S, E; public Color C; public Font F; public Image I; public DateTime D; public Shade K;
@@ -563,6 +565,34 @@ namespace SysaVo.WinForms.Tests
 			Assert.Null(table[Sign.Minus]);
 			Assert.Equal((sbyte)-1, small);
 			Assert.Equal(42, after);
+		}
+
+		// Issue 20
+		// A text reader reads an enum of any underlying type, leaves a missing type property and the
+		// open scopes as they are, and keeps a culture's own number format.
+		[Fact]
+		public void TextReaderEnumTypeAndCulture()
+		{
+			var n = new XmlNodeReader(Text("<R><Tone>High</Tone><Culture>de-DE</Culture></R>"), CultureInfo.InvariantCulture);
+			n.Start(null, null);
+			bool b;
+			Assert.Equal((ulong)Tone.High, n.ReadEnum("Tone", typeof(Tone), out b));
+			Type type = typeof(int);
+			Assert.False(n.Read("Kind", ref type));
+			Assert.Equal(typeof(int), type);
+			var german = new CultureInfo("de-DE").NumberFormat;
+			CultureInfo culture = null;
+			Assert.True(n.Read("Culture", ref culture));
+			Assert.Equal(german.NumberGroupSeparator, culture.NumberFormat.NumberGroupSeparator);
+			Assert.Equal(german.CurrencySymbol, culture.NumberFormat.CurrencySymbol);
+			Assert.Equal(german.CurrencyNegativePattern, culture.NumberFormat.CurrencyNegativePattern);
+
+			var r = new PersistXmlRead(Text("<R><Culture>de-DE</Culture><Url>u</Url></R>"), CultureInfo.InvariantCulture);
+			r.Start(null, null);
+			string url = null;
+			Assert.True(r.Read("Culture", ref culture));
+			Assert.Equal(german.NumberGroupSeparator, culture.NumberFormat.NumberGroupSeparator);
+			Assert.True(r.Read("Url", ref url));
 		}
 	}
 }
