@@ -95,7 +95,12 @@ namespace SysaVo.WinForms.Internal
 			reader.Read();
 			isArray = false;
 			if (reader.MoveToContent() != XmlNodeType.Text)
+			{
+				// an element with no text: a named lookup steps past its end tag
+				if (name != null && reader.NodeType == XmlNodeType.EndElement)
+					reader.Read();
 				return null;
+			}
 
 			// node was found
 			string value = reader.Value;

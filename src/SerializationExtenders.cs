@@ -879,14 +879,19 @@ namespace SysaVo.WinForms.Internal
 
         /// <summary>
         /// The return value replaces the caller's dictionary. Count -1 yields null, and a missing
-        /// Count reads as 0, which yields an empty dictionary.
+        /// Count reads as 0, which yields an empty dictionary. A missing element leaves the caller's
+        /// dictionary as it is.
         /// </summary>
         public static System.Collections.IDictionary ReadDictionary(this IPersistReader reader, string propertyName, System.Collections.IDictionary dictionary, System.Type keyType, System.Type valueType, out bool wasRead)
         {
             wasRead = true;
 
             int count = 0;
-            reader.OpenElement(propertyName);
+            if (!reader.OpenElement(propertyName))
+            {
+                wasRead = false;
+                return dictionary;
+            }
             reader.Read("Count", ref count);
 
             if (count >= 0)

@@ -109,7 +109,8 @@ namespace SysaVo.WinForms.Internal
 
 		protected override string GetAttributeValue(string text)
 		{
-			XmlAttribute xmlAttribute = this.currentNode.Attributes[text];
+			// There is no node after a parse failure, and a text or comment child has no attributes.
+			XmlAttribute xmlAttribute = this.currentNode?.Attributes?[text];
 			if (xmlAttribute != null)
 			{
 				return xmlAttribute.Value;

@@ -594,5 +594,35 @@ namespace SysaVo.WinForms.Tests
 			Assert.Equal(german.NumberGroupSeparator, culture.NumberFormat.NumberGroupSeparator);
 			Assert.True(r.Read("Url", ref url));
 		}
+		// An empty element is stepped past; a missing dictionary leaves the caller's and the open
+		// scopes; on malformed XML the node reader reads its root as an object and leaves its values.
+		[Fact]
+		public void XmlReadersEmptyElementMissingDictionaryAndMalformedRoot()
+		{
+			var r = new PersistXmlRead(Text("<Link><Url></Url><Target>t</Target></Link>"), CultureInfo.InvariantCulture);
+			r.Start(null, null);
+			string url = "old", target = null;
+			Assert.False(r.Read("Url", ref url));
+			Assert.True(r.Read("Target", ref target));
+			Assert.Equal("old", url);
+			Assert.Equal("t", target);
+
+			var n = new XmlNodeReader(Text("<R><Inner><Url>in</Url></Inner></R>"), CultureInfo.InvariantCulture);
+			n.Start(null, null);
+			var dict = new Dictionary<string, int> { { "a", 1 } };
+			bool b;
+			Assert.True(n.OpenElement("Inner"));
+			Assert.Same(dict, n.ReadDictionary("Dict", dict, typeof(string), typeof(int), out b));
+			Assert.False(b);
+			Assert.True(n.Read("Url", ref url));
+			Assert.Equal("in", url);
+			Assert.Single(dict);
+
+			var m = new XmlNodeReader(Text("<Link><Url>u</Link>"), CultureInfo.InvariantCulture);
+			m.Start(null, null);
+			var x = new XLink();
+			Assert.Same(x, m.ReadObject(null, x, null, out b));
+			Assert.Equal("old", x.Url);
+		}
 	}
 }
