@@ -626,7 +626,8 @@ namespace SysaVo.WinForms.Internal
                 {
                     indexes = (int[])this.ReadArray(typeof(int[]), typeof(int));
 
-                    if (indexes == null)
+                    // An empty path stands for an element written without indexes and without item.
+                    if (indexes == null || indexes.Length == 0)
                     {
                         found = false;
                     }
@@ -644,7 +645,8 @@ namespace SysaVo.WinForms.Internal
                 {
                     object item = this.ReadObject(oldItem, itemType, code);
 
-                    if (!keepOldValues || item != oldItem)
+                    // A collection that reports no indexes takes no item; the item is still read.
+                    if (collection != null && (!keepOldValues || item != oldItem))
                     {
                         collection.SetItem(indexes, item);
                     }
@@ -746,7 +748,7 @@ namespace SysaVo.WinForms.Internal
 
                     case TypeCode.String:
                         string[] strings = new string[elements];
-                        for (int index = 0; index < elements; index++) strings[index] = this.reader.ReadString();
+                        for (int index = 0; index < elements; index++) this.Read(null, ref strings[index]);
                         return strings;
                 }
             }

@@ -304,9 +304,10 @@ namespace SysaVo.WinForms.Internal {
                 if (pc != null) {
                     Int32[] indices;
                     // IListPersist maps each element to its index path and stored item. The
-                    // indices are written first, and an element without indices writes no item.
+                    // indices are written first, and an element without indices writes an empty
+                    // path and no item.
                     pc.EnumeratedItemToIndex(element, out indices, out item);
-                    this.WriteArray(indices, typeof(Int32));
+                    this.WriteArray(indices ?? new Int32[0], typeof(Int32));
                     if (indices == null) {
                         continue;
                     }
@@ -420,7 +421,8 @@ namespace SysaVo.WinForms.Internal {
                 case TypeCode.String:
                     var arr15 = (String[])array;
                     for (var i = 0; i < count; ++i) {
-                        this.writer.Write(arr15[i]);
+                        // Strings take the null-flag form, so a null item is kept.
+                        this.Write(null, arr15[i]);
                     }
                     break;
                 default:

@@ -97,6 +97,21 @@ namespace SysaVo.WinForms.Tests
 		public void Load(IPersistReader r) { bool b; N = 0; r.ReadObject("Next", Next, null, out b); }
 	}
 
+	/// <summary>Keeps its strings by index; an empty string is not kept, and with Indexed false it
+	/// reports no indexes at all.</summary>
+	public sealed class Slots : List<string>, IListPersist
+	{
+		public bool Indexed = true;
+		public void EnumeratedItemToIndex(object item, out int[] indexes, out object position)
+		{
+			position = item;
+			indexes = !Indexed || "".Equals(item) ? null : new[] { IndexOf((string)item) };
+		}
+		public object ItemFromIndex(int[] indexes) { return this[indexes[0]]; }
+		public void SetItem(int[] indexes, object item) { while (Count <= indexes[0]) Add(null); this[indexes[0]] = (string)item; }
+		public int GetIndexes(out string[] names) { names = new[] { "index" }; return 1; }
+	}
+
 	public class PersistenceTests
 	{
 		static MemoryStream Written(object main, Action<PersistBinaryWrite> save)
@@ -623,6 +638,30 @@ namespace SysaVo.WinForms.Tests
 			var x = new XLink();
 			Assert.Same(x, m.ReadObject(null, x, null, out b));
 			Assert.Equal("old", x.Url);
+		}
+		// A keyed collection writes an element without indexes as no item, and reads into a
+		// collection that reports no indexes without storing; a string array keeps its nulls.
+		[Fact]
+		public void BinaryKeyedCollectionAndStringArray()
+		{
+			var ms = Written(new Node(), w =>
+			{
+				w.WriteCollection("Keyed", new Slots { "a", "", "b" }, typeof(Slots), typeof(string));
+				w.WriteCollection("Again", new Slots { "c" }, typeof(Slots), typeof(string));
+				w.WriteArray("Names", new[] { "x", null }, typeof(string[]), typeof(string));
+				w.Write("After", 42);
+			});
+			var r = Reader(ms, new Node());
+			bool b;
+			var keyed = (Slots)r.ReadCollection("Keyed", new Slots(), typeof(Slots), typeof(string), out b);
+			var again = (Slots)r.ReadCollection("Again", new Slots { Indexed = false }, typeof(Slots), typeof(string), out b);
+			var names = r.ReadArray("Names", null, typeof(string[]), typeof(string), out b);
+			int after = 0;
+			r.Read("After", ref after);
+			Assert.Equal(new[] { "a", null, "b" }, keyed);
+			Assert.Empty(again);
+			Assert.Equal(new[] { "x", null }, names);
+			Assert.Equal(42, after);
 		}
 	}
 }
