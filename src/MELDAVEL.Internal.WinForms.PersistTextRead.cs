@@ -102,9 +102,10 @@ namespace SysaVo.WinForms.Internal
             {
                 if ( scope != null )
                 {
-                    CloseValue( scope );
+                    CloseValue( scope.Node );
                 }
             }
+            m_objects.Clear();
         }
 
         /// <summary>
@@ -472,7 +473,10 @@ namespace SysaVo.WinForms.Internal
             if ( text == null )
                 return false;
             bool flag;
-            flag = DateTime.TryParse( text, Culture, DateTimeStyles.RoundtripKind, out value );
+            DateTime date;
+            flag = DateTime.TryParse( text, Culture, DateTimeStyles.RoundtripKind, out date );
+            if ( flag )
+                value = date;
             return flag;
         }
 
@@ -537,7 +541,10 @@ namespace SysaVo.WinForms.Internal
         {
             wasRead = true;
             if ( propertyName != null && !OpenElement( propertyName ) )
+            {
+                wasRead = false;
                 return collection;
+            }
             if ( collectionType == null )
                 collectionType = GetTypeFromText();
             collection = ( ICollection ) GetObject( collection, collectionType );
@@ -564,7 +571,10 @@ namespace SysaVo.WinForms.Internal
         {
             wasRead = true;
             if ( propertyName != null && !OpenElement( propertyName ) )
+            {
+                wasRead = false;
                 return array;
+            }
             if ( arrayType == null )
                 arrayType = GetTypeFromText();
             array = GetItems( array, arrayType, itemType );

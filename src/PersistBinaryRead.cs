@@ -188,8 +188,7 @@ namespace SysaVo.WinForms.Internal
             }
             else
             {
-                byte[] buffer = new byte[length];
-                this.reader.Read(buffer, 0, length);
+                byte[] buffer = this.reader.ReadBytes(length);
 
                 MemoryStream ms = new MemoryStream(buffer);
 
@@ -483,7 +482,7 @@ namespace SysaVo.WinForms.Internal
                 typeNamespace = SerializerBase.ResolveNamespace(typeNamespace);
             }
 
-            string name = typeNamespace + "." + typeName;
+            string name = typeNamespace.Length == 0 ? typeName : typeNamespace + "." + typeName;
 
             Type type = assembly.GetType(name);
 

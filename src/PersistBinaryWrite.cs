@@ -279,10 +279,10 @@ namespace SysaVo.WinForms.Internal {
                 }
             }
 
-            var ns = type.Namespace;
+            var ns = type.Namespace ?? String.Empty;
             // The namespace and the name are stored apart; the + 1 skips the dot. For "A.B.Widget"
-            // with namespace "A.B", the name written is "Widget".
-            var name = type.FullName.Substring(ns.Length + 1);
+            // with namespace "A.B", the name written is "Widget"; a type of no namespace keeps its name.
+            var name = ns.Length == 0 ? type.FullName : type.FullName.Substring(ns.Length + 1);
             this.writer.Write(ns);
             this.writer.Write(name);
             return true;
