@@ -188,8 +188,7 @@ namespace SysaVo.WinForms.Internal
             }
             else
             {
-                byte[] buffer = new byte[length];
-                this.reader.Read(buffer, 0, length);
+                byte[] buffer = this.reader.ReadBytes(length);
 
                 MemoryStream ms = new MemoryStream(buffer);
 
@@ -483,7 +482,7 @@ namespace SysaVo.WinForms.Internal
                 typeNamespace = SerializerBase.ResolveNamespace(typeNamespace);
             }
 
-            string name = typeNamespace + "." + typeName;
+            string name = typeNamespace.Length == 0 ? typeName : typeNamespace + "." + typeName;
 
             Type type = assembly.GetType(name);
 
@@ -626,7 +625,8 @@ namespace SysaVo.WinForms.Internal
                 {
                     indexes = (int[])this.ReadArray(typeof(int[]), typeof(int));
 
-                    if (indexes == null)
+                    // An empty path stands for an element written without indexes and without item.
+                    if (indexes == null || indexes.Length == 0)
                     {
                         found = false;
                     }
@@ -644,7 +644,8 @@ namespace SysaVo.WinForms.Internal
                 {
                     object item = this.ReadObject(oldItem, itemType, code);
 
-                    if (!keepOldValues || item != oldItem)
+                    // A collection that reports no indexes takes no item; the item is still read.
+                    if (collection != null && (!keepOldValues || item != oldItem))
                     {
                         collection.SetItem(indexes, item);
                     }
@@ -746,7 +747,7 @@ namespace SysaVo.WinForms.Internal
 
                     case TypeCode.String:
                         string[] strings = new string[elements];
-                        for (int index = 0; index < elements; index++) strings[index] = this.reader.ReadString();
+                        for (int index = 0; index < elements; index++) this.Read(null, ref strings[index]);
                         return strings;
                 }
             }

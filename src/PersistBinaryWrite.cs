@@ -279,10 +279,10 @@ namespace SysaVo.WinForms.Internal {
                 }
             }
 
-            var ns = type.Namespace;
+            var ns = type.Namespace ?? String.Empty;
             // The namespace and the name are stored apart; the + 1 skips the dot. For "A.B.Widget"
-            // with namespace "A.B", the name written is "Widget".
-            var name = type.FullName.Substring(ns.Length + 1);
+            // with namespace "A.B", the name written is "Widget"; a type of no namespace keeps its name.
+            var name = ns.Length == 0 ? type.FullName : type.FullName.Substring(ns.Length + 1);
             this.writer.Write(ns);
             this.writer.Write(name);
             return true;
@@ -304,9 +304,10 @@ namespace SysaVo.WinForms.Internal {
                 if (pc != null) {
                     Int32[] indices;
                     // IListPersist maps each element to its index path and stored item. The
-                    // indices are written first, and an element without indices writes no item.
+                    // indices are written first, and an element without indices writes an empty
+                    // path and no item.
                     pc.EnumeratedItemToIndex(element, out indices, out item);
-                    this.WriteArray(indices, typeof(Int32));
+                    this.WriteArray(indices ?? new Int32[0], typeof(Int32));
                     if (indices == null) {
                         continue;
                     }
@@ -420,7 +421,8 @@ namespace SysaVo.WinForms.Internal {
                 case TypeCode.String:
                     var arr15 = (String[])array;
                     for (var i = 0; i < count; ++i) {
-                        this.writer.Write(arr15[i]);
+                        // Strings take the null-flag form, so a null item is kept.
+                        this.Write(null, arr15[i]);
                     }
                     break;
                 default:

@@ -13,6 +13,8 @@ namespace SysaVo.WinForms.Tests
 {
 	public enum Shade { Light, Dark = 7 }
 
+	public enum Tone : byte { Low, High }
+
 	public sealed class Node : IPersistable
 	{
 		public int N; public string S, E; public Color C; public Font F; public Image I; public DateTime D; public Shade K;
@@ -93,6 +95,21 @@ namespace SysaVo.WinForms.Tests
 		public override int GetHashCode() { return 1; }
 		public void Save(IPersistWriter w) { }
 		public void Load(IPersistReader r) { bool b; N = 0; r.ReadObject("Next", Next, null, out b); }
+	}
+
+	/// <summary>Keeps its strings by index; an empty string is not kept, and with Indexed false it
+	/// reports no indexes at all.</summary>
+	public sealed class Slots : List<string>, IListPersist
+	{
+		public bool Indexed = true;
+		public void EnumeratedItemToIndex(object item, out int[] indexes, out object position)
+		{
+			position = item;
+			indexes = !Indexed || "".Equals(item) ? null : new[] { IndexOf((string)item) };
+		}
+		public object ItemFromIndex(int[] indexes) { return this[indexes[0]]; }
+		public void SetItem(int[] indexes, object item) { while (Count <= indexes[0]) Add(null); this[indexes[0]] = (string)item; }
+		public int GetIndexes(out string[] names) { names = new[] { "index" }; return 1; }
 	}
 
 	public class PersistenceTests
@@ -562,6 +579,88 @@ namespace SysaVo.WinForms.Tests
 			Assert.True(table.Contains(Sign.Minus));
 			Assert.Null(table[Sign.Minus]);
 			Assert.Equal((sbyte)-1, small);
+			Assert.Equal(42, after);
+		}
+
+		// Issue 20
+		// A text reader reads an enum of any underlying type, leaves a missing type property and the
+		// open scopes as they are, and keeps a culture's own number format.
+		[Fact]
+		public void TextReaderEnumTypeAndCulture()
+		{
+			var n = new XmlNodeReader(Text("<R><Tone>High</Tone><Culture>de-DE</Culture></R>"), CultureInfo.InvariantCulture);
+			n.Start(null, null);
+			bool b;
+			Assert.Equal((ulong)Tone.High, n.ReadEnum("Tone", typeof(Tone), out b));
+			Type type = typeof(int);
+			Assert.False(n.Read("Kind", ref type));
+			Assert.Equal(typeof(int), type);
+			var german = new CultureInfo("de-DE").NumberFormat;
+			CultureInfo culture = null;
+			Assert.True(n.Read("Culture", ref culture));
+			Assert.Equal(german.NumberGroupSeparator, culture.NumberFormat.NumberGroupSeparator);
+			Assert.Equal(german.CurrencySymbol, culture.NumberFormat.CurrencySymbol);
+			Assert.Equal(german.CurrencyNegativePattern, culture.NumberFormat.CurrencyNegativePattern);
+
+			var r = new PersistXmlRead(Text("<R><Culture>de-DE</Culture><Url>u</Url></R>"), CultureInfo.InvariantCulture);
+			r.Start(null, null);
+			string url = null;
+			Assert.True(r.Read("Culture", ref culture));
+			Assert.Equal(german.NumberGroupSeparator, culture.NumberFormat.NumberGroupSeparator);
+			Assert.True(r.Read("Url", ref url));
+		}
+		// An empty element is stepped past; a missing dictionary leaves the caller's and the open
+		// scopes; on malformed XML the node reader reads its root as an object and leaves its values.
+		[Fact]
+		public void XmlReadersEmptyElementMissingDictionaryAndMalformedRoot()
+		{
+			var r = new PersistXmlRead(Text("<Link><Url></Url><Target>t</Target></Link>"), CultureInfo.InvariantCulture);
+			r.Start(null, null);
+			string url = "old", target = null;
+			Assert.False(r.Read("Url", ref url));
+			Assert.True(r.Read("Target", ref target));
+			Assert.Equal("old", url);
+			Assert.Equal("t", target);
+
+			var n = new XmlNodeReader(Text("<R><Inner><Url>in</Url></Inner></R>"), CultureInfo.InvariantCulture);
+			n.Start(null, null);
+			var dict = new Dictionary<string, int> { { "a", 1 } };
+			bool b;
+			Assert.True(n.OpenElement("Inner"));
+			Assert.Same(dict, n.ReadDictionary("Dict", dict, typeof(string), typeof(int), out b));
+			Assert.False(b);
+			Assert.True(n.Read("Url", ref url));
+			Assert.Equal("in", url);
+			Assert.Single(dict);
+
+			var m = new XmlNodeReader(Text("<Link><Url>u</Link>"), CultureInfo.InvariantCulture);
+			m.Start(null, null);
+			var x = new XLink();
+			Assert.Same(x, m.ReadObject(null, x, null, out b));
+			Assert.Equal("old", x.Url);
+		}
+		// A keyed collection writes an element without indexes as no item, and reads into a
+		// collection that reports no indexes without storing; a string array keeps its nulls.
+		[Fact]
+		public void BinaryKeyedCollectionAndStringArray()
+		{
+			var ms = Written(new Node(), w =>
+			{
+				w.WriteCollection("Keyed", new Slots { "a", "", "b" }, typeof(Slots), typeof(string));
+				w.WriteCollection("Again", new Slots { "c" }, typeof(Slots), typeof(string));
+				w.WriteArray("Names", new[] { "x", null }, typeof(string[]), typeof(string));
+				w.Write("After", 42);
+			});
+			var r = Reader(ms, new Node());
+			bool b;
+			var keyed = (Slots)r.ReadCollection("Keyed", new Slots(), typeof(Slots), typeof(string), out b);
+			var again = (Slots)r.ReadCollection("Again", new Slots { Indexed = false }, typeof(Slots), typeof(string), out b);
+			var names = r.ReadArray("Names", null, typeof(string[]), typeof(string), out b);
+			int after = 0;
+			r.Read("After", ref after);
+			Assert.Equal(new[] { "a", null, "b" }, keyed);
+			Assert.Empty(again);
+			Assert.Equal(new[] { "x", null }, names);
 			Assert.Equal(42, after);
 		}
 	}
