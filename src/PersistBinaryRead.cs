@@ -473,7 +473,8 @@ namespace SysaVo.WinForms.Internal
             string typeNamespace = this.reader.ReadString();
             string typeName = this.reader.ReadString();
 
-            if (assembly == this.MainAssembly)
+            // A main object of no namespace saved an empty one, which has nothing to replace.
+            if (assembly == this.MainAssembly && this.savedNamespace.Length != 0)
             {
                 typeNamespace = typeNamespace.Replace(this.savedNamespace, this.MainNamespace);
             }

@@ -663,5 +663,25 @@ namespace SysaVo.WinForms.Tests
 			Assert.Equal(new[] { "x", null }, names);
 			Assert.Equal(42, after);
 		}
+		// A main object of no namespace, and a type of no namespace inside it, read back.
+		[Fact]
+		public void BinaryTypesWithoutNamespace()
+		{
+			var ms = Written(new Unspaced(), w => w.WriteObject("Root", new Unspaced { N = 3, Next = new Node { N = 4 } }, null));
+			bool b;
+			var u = (Unspaced)Reader(ms, new Unspaced()).ReadObject("Root", null, null, out b);
+			Assert.Equal(3, u.N);
+			Assert.Equal(4, u.Next.N);
+		}
 	}
+}
+
+/// <summary>A persistable type of no namespace.</summary>
+public sealed class Unspaced : IPersistable
+{
+	public int N; public SysaVo.WinForms.Tests.Node Next;
+
+	public void Save(IPersistWriter w) { w.Write("N", N); w.WriteObject("Next", Next, null); }
+
+	public void Load(IPersistReader r) { bool b; r.Read("N", ref N); Next = (SysaVo.WinForms.Tests.Node)r.ReadObject("Next", Next, null, out b); }
 }
