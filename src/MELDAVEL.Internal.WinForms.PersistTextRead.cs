@@ -637,6 +637,9 @@ namespace SysaVo.WinForms.Internal
             if ( strType != null && strAssembly != null )
             {
                 Assembly assembly = ResolveAssembly( strAssembly, true );
+                // Items are read in their collection's scope, which keeps one pushed assembly.
+                if ( m_objects.Peek().AssemblyPushed )
+                    m_assemblies.Pop();
                 m_assemblies.Push( assembly );
                 m_objects.Peek().AssemblyPushed = true;
             }
