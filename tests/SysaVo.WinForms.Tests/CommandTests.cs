@@ -201,16 +201,9 @@ namespace SysaVo.WinForms.Tests
 			Assert.Equal(12, commands.Count);
 		}
 
-		[Fact]
-		public void EditsAreSavedAndLoaded()
+		// Saves the edits, loads them into a new collection and inits it with the same resources.
+		static CommandCollection SavedAndLoaded(CommandCollection commands, int maxId)
 		{
-			CommandCollection commands = CommandResources.Create();
-			commands[1000].Text = "Open file";
-			commands[1005].SubCommands.Add(1000);
-			commands[1001].State |= CommandStates.Checked;
-			Assert.Equal(new HashSet<Command> { commands[1000], commands[1001], commands[1005] }, new HashSet<Command>(commands.GetDirtyCommands()));
-			Assert.Equal(CommandStates.Dirty | CommandStates.DirtyList, commands[1005].State);
-
 			MemoryStream stream = new MemoryStream();
 			PersistBinaryWrite writer = new PersistBinaryWrite(stream);
 			writer.Start(commands, "CMDS");
@@ -222,7 +215,21 @@ namespace SysaVo.WinForms.Tests
 			PersistBinaryRead reader = new PersistBinaryRead(stream);
 			reader.Start(loaded, "CMDS");
 			((IPersistable)loaded).Load(reader);
-			((ICommandCollection)loaded).Init(CommandResources.Standard(), 16, 1000, 1009, 5000);
+			((ICommandCollection)loaded).Init(CommandResources.Standard(), 16, 1000, maxId, 5000);
+			return loaded;
+		}
+
+		[Fact]
+		public void EditsAreSavedAndLoaded()
+		{
+			CommandCollection commands = CommandResources.Create();
+			commands[1000].Text = "Open file";
+			commands[1005].SubCommands.Add(1000);
+			commands[1001].State |= CommandStates.Checked;
+			Assert.Equal(new HashSet<Command> { commands[1000], commands[1001], commands[1005] }, new HashSet<Command>(commands.GetDirtyCommands()));
+			Assert.Equal(CommandStates.Dirty | CommandStates.DirtyList, commands[1005].State);
+
+			CommandCollection loaded = SavedAndLoaded(commands, 1009);
 
 			Assert.Equal("Open file", loaded[1000].Text);
 			Assert.Equal(CommandStates.Checked, loaded[1001].State & CommandStates.Checked);
@@ -239,18 +246,7 @@ namespace SysaVo.WinForms.Tests
 			((ICommandCollection)commands).Init(CommandResources.Standard(), 16, 1000, -1, 5000);
 			commands[1000].Text = "Open file";
 
-			MemoryStream stream = new MemoryStream();
-			PersistBinaryWrite writer = new PersistBinaryWrite(stream);
-			writer.Start(commands, "CMDS");
-			((IPersistable)commands).Save(writer);
-			writer.Dispose();
-
-			stream.Position = 0;
-			CommandCollection loaded = new CommandCollection();
-			PersistBinaryRead reader = new PersistBinaryRead(stream);
-			reader.Start(loaded, "CMDS");
-			((IPersistable)loaded).Load(reader);
-			((ICommandCollection)loaded).Init(CommandResources.Standard(), 16, 1000, -1, 5000);
+			CommandCollection loaded = SavedAndLoaded(commands, -1);
 			Assert.Equal("Open file", loaded[1000].Text);
 		}
 
