@@ -74,13 +74,15 @@ namespace SysaVo.WinForms.Internal
         }
 
         /// <summary>
-        /// The grid hands in the collection as the component; the new value replaces the element
-        /// at this index there too.
+        /// The grid hands in the collection as the component; where it is a list, the new value
+        /// replaces the element at this index there too.
         /// </summary>
         public override void SetValue(object component, object value)
         {
             item = value;
-            ((IList)component)[index] = value;
+            IList list = component as IList;
+            if (list != null)
+                list[index] = value;
             changed = true;
             OnValueChanged(component, EventArgs.Empty);
         }
