@@ -116,7 +116,7 @@ namespace SysaVo.WinForms.Internal.Vector
             }
             // The end stops are padded only once, the first time the base blend is built. The
             // added stops change the gradientStops list itself.
-            if (this.BaseColorBlend == null && this.gradientStops != null)
+            if (this.BaseColorBlend == null)
             {
                 bool ascending = true;
                 // Direction is checked only when there are two stops or more. With one stop the
